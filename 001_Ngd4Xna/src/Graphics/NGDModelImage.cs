@@ -1,0 +1,105 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Ngd4Xna.Graphics
+{
+	public class NGDModelImage : NGDImageBase
+    {
+		public NGDModelImage( GraphicsDevice device, Model model, Vector3 scale, BasicEffect effect )
+            : base( device, effect )	
+		{		
+            mModel = model;
+			mScale = scale;
+			// This must follow the field assignments because InitVertices reads Model.
+			InitVertices();
+		}
+
+		public Model Model 
+		{ 
+			get { return mModel; } 
+		}
+
+		public Vector3 Scale 
+		{ 
+			get { return mScale; } 
+		}
+
+		/// <summary>
+		/// Builds a line list of normals from the first part of the first mesh only. A stride of 32
+		/// matches VertexPositionNormalTexture (12 + 12 + 8 bytes); any other layout gives an empty
+		/// array. For example, 100 vertices give 200 line endpoints.
+		/// </summary>
+		protected void InitVertices()
+		{
+			ModelMesh mesh = this.Model.Meshes[0];
+			int stride = mesh.MeshParts[0].VertexStride;
+			if ( stride != 32 )
+			{
+				normals = new VertexPositionColor[0];
+				return;
+			}
+
+			VertexPositionNormalTexture[] vectices = new VertexPositionNormalTexture[mesh.MeshParts[0].NumVertices];
+			// The data is read from the start of the buffer, and the array is sized by part 0's
+			// vertex count.
+			mesh.VertexBuffer.GetData<VertexPositionNormalTexture>(vectices);
+			normals = new VertexPositionColor[2 * vectices.Length];
+			for ( int i = 0; i < vectices.Length; i ++ )
+			{
+				normals[2 * i] = new VertexPositionColor( vectices[i].Position, Color.White ) ;
+				// Translating the normal by the position gives position + normal, so each line
+				// runs from the vertex along its normal.
+				normals[2 * i + 1] = new VertexPositionColor(Vector3.Transform(vectices[i].Normal, Matrix.CreateTranslation( vectices[i].Position ) ), Color.White );
+			}			
+		}
+
+        /// <summary>
+        /// Draws only the first mesh part with the shared effect. Scale comes first, so it acts in
+        /// model space before the body matrix and offset are applied.
+        /// </summary>
+        public void Draw2(Matrix projection, Matrix view)
+        {
+			ModelMesh mesh = this.Model.Meshes[0];				
+			ModelMeshPart part = mesh.MeshParts[0];				
+
+			Device.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride );
+			Device.VertexDeclaration = part.VertexDeclaration;
+			Device.Indices = mesh.IndexBuffer;
+			BasicEffect.World = Matrix.CreateScale( Scale ) * Matrix * OffsetMatrix;
+			BasicEffect.Projection = projection;
+			BasicEffect.View = view;
+			BasicEffect.Begin();
+			BasicEffect.CurrentTechnique.Passes[0].Begin();
+            Device.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+			BasicEffect.CurrentTechnique.Passes[0].End();
+			BasicEffect.End();
+	   }
+
+        public override void Draw(Matrix projection, Matrix view)
+        {
+            // Absolute transforms place each mesh by its whole bone chain, not only its own bone.
+            Matrix[] transforms = new Matrix[Model.Bones.Count];
+            Model.CopyAbsoluteBoneTransformsTo(transforms);
+            foreach(ModelMesh mesh in Model.Meshes)
+            {
+                // Every effect on the model must be a BasicEffect, or this cast throws. Scale is
+                // not applied on this path.
+                foreach (BasicEffect effect in mesh.Effects)
+                {
+                    effect.EnableDefaultLighting();
+                    effect.PreferPerPixelLighting = true;
+                    effect.World = transforms[mesh.ParentBone.Index] * Matrix;
+                    effect.View = view;
+                    effect.Projection = projection;
+                }
+                mesh.Draw();
+            }
+        }
+		#region Model
+		Model mModel;
+		Vector3 mScale;
+		VertexPositionColor[] normals;
+		#endregion
+	}
+}
