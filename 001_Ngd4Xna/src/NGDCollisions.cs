@@ -2,6 +2,43 @@ using Microsoft.Xna.Framework;
 
 namespace Ngd4Xna
 {
+	public class NGDBox : NGDCollisionBase
+	{
+		public NGDBox( NGDWorld world, float dx, float dy, float dz )
+			:base( world, NewtonAPI.NewtonCreateBox( world.Handle, dx, dy, dz, null ) )
+		{
+			mDx = dx;
+			mDy = dy;
+			mDz = dz;
+		}
+
+		public NGDBox( NGDWorld world, float dx, float dy, float dz, Matrix offsetMatrix )
+			:base( world, NewtonAPI.NewtonCreateBox2( world.Handle, dx, dy, dz, ref offsetMatrix ), offsetMatrix )
+		{
+			mDx = dx;
+			mDy = dy;
+			mDz = dz;
+		}
+
+		public float Dx
+		{
+			get{ return mDx; }
+		}
+
+		public float Dy
+		{
+			get{ return mDy; }
+		}
+
+		public float Dz
+		{
+			get{ return mDz; }
+		}
+		float mDx;
+		float mDy;
+		float mDz;
+	}
+
 	public class NGDCylinder : NGDCollisionBase
 	{		
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using System.Runtime.InteropServices;
 
@@ -221,5 +222,58 @@ namespace Ngd4Xna
 		/// This must live as long as the native joint, which is why it is a field and not a local.
 		/// </summary>
 		NewtonAPI.NewtonCorkscrewCallback mNewtonCorkscrewCallback;
+	}
+
+	/// <summary>
+	/// Managed face of one native joint; the static cache maps each native handle back to this
+	/// object so the joint iterations can find it.
+	/// </summary>
+	public abstract class NGDJointBase
+	{
+		static Dictionary<IntPtr, NGDJointBase> cache = new Dictionary<IntPtr, NGDJointBase>();
+
+		IntPtr mHandle;
+		NGDWorld mWorld;
+		NGDBody mChildBody;
+		NGDBody mParentBody;
+
+		internal static NGDJointBase InstanceOf(IntPtr handle)
+		{
+			if (cache.ContainsKey(handle))
+				return cache[handle];
+			return null;
+		}
+
+		protected NGDJointBase(NGDWorld world, IntPtr handle, NGDBody childBody, NGDBody parentBody)
+		{
+			mWorld = world;
+			mHandle = handle;
+			mChildBody = childBody;
+			mParentBody = parentBody;
+			cache.Add(handle, this);
+		}
+
+		public IntPtr Handle
+		{
+			get { return mHandle; }
+		}
+
+		public NGDWorld World
+		{
+			get { return mWorld; }
+		}
+
+		public NGDBody ChildBody
+		{
+			get { return mChildBody; }
+		}
+
+		/// <summary>
+		/// Null when the child is joined to the world.
+		/// </summary>
+		public NGDBody ParentBody
+		{
+			get { return mParentBody; }
+		}
 	}
 }

@@ -53,7 +53,7 @@ namespace Ngd4Xna
 
 		public void AddFace(int vertexCount, ref Vector3[] vertex, int materialIndex)
 		{
-			NewtonAPI.NewtonMeshAddFace(this.Handle, vertexCount, ref vertex, NGDMesh.kSizeOfVector3, materialIndex);
+			NewtonAPI.NewtonMeshAddFace(this.Handle, vertexCount, vertex, NGDMesh.kSizeOfVector3, materialIndex);
 		}
 
 		public void EndFace()

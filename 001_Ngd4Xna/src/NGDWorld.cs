@@ -118,8 +118,9 @@ namespace Ngd4Xna
         }
         public PlatformArchitecture GetPlatformArchitecture()
         {
-            string describe = null;
-            NewtonAPI.NewtonGetPlatformArchitecture(Handle, describe);
+            System.Text.StringBuilder buffer = new System.Text.StringBuilder(32);
+            NewtonAPI.NewtonGetPlatformArchitecture(Handle, buffer);
+            string describe = buffer.ToString();
             if (describe == "LCD")
                 return NGDWorld.PlatformArchitecture.LCD;
             else if (describe == "Enhanced")
@@ -274,7 +275,7 @@ namespace Ngd4Xna
 
             // intern cast
             int hitCount = NewtonAPI.NewtonWorldConvexCast(Handle, ref matrix, ref target, collision.Handle,
-                ref hitParam, System.IntPtr.Zero, p1Handler, ref ci, ci.Length);
+                ref hitParam, System.IntPtr.Zero, p1Handler, ci, ci.Length);
             //fill info structure
             for (int i = 0; i < hitCount; i++)
             {

@@ -88,7 +88,7 @@ namespace Ngd4Xna
 
         [DllImport("Newton.dll")]
         [SuppressUnmanagedCodeSecurity]
-        public static extern int NewtonGetPlatformArchitecture(IntPtr newtonWorld, [MarshalAs(UnmanagedType.LPStr)] string description);
+        public static extern int NewtonGetPlatformArchitecture(IntPtr newtonWorld, [MarshalAs(UnmanagedType.LPStr)] System.Text.StringBuilder description);
 
         [DllImport("Newton.dll")]
         [SuppressUnmanagedCodeSecurity]
@@ -186,7 +186,7 @@ namespace Ngd4Xna
         /// </summary>
         [DllImport("Newton.dll")]
         [SuppressUnmanagedCodeSecurity]
-        public static extern int NewtonWorldConvexCast(IntPtr newtonWorld, ref Matrix matrix, ref Vector3 target, IntPtr shape, ref float hitParam, IntPtr userData, NewtonWorldRayPrefilterCallback prefilter, ref NewtonWorldConvexCastReturnInfo[] info, int maxContactsCount);
+        public static extern int NewtonWorldConvexCast(IntPtr newtonWorld, ref Matrix matrix, ref Vector3 target, IntPtr shape, ref float hitParam, IntPtr userData, NewtonWorldRayPrefilterCallback prefilter, [Out] NewtonWorldConvexCastReturnInfo[] info, int maxContactsCount);
 
         [DllImport("Newton.dll")]
         [SuppressUnmanagedCodeSecurity]
@@ -1027,7 +1027,7 @@ namespace Ngd4Xna
         public static extern void NewtonMeshBeginFace(IntPtr mesh);
 
         [DllImport("Newton.dll")]
-        public static extern void NewtonMeshAddFace(IntPtr mesh, int vertexCount, ref Vector3[] vertex, int strideInBytes, int materialIndex);
+        public static extern void NewtonMeshAddFace(IntPtr mesh, int vertexCount, Vector3[] vertex, int strideInBytes, int materialIndex);
 
         [DllImport("Newton.dll")]
         public static extern void NewtonMeshEndFace(IntPtr mesh);

@@ -33,7 +33,7 @@ namespace Ngd4Xna.Graphics
 		protected void InitVertices()
 		{
 			ModelMesh mesh = this.Model.Meshes[0];
-			int stride = mesh.MeshParts[0].VertexStride;
+			int stride = mesh.MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride;
 			if ( stride != 32 )
 			{
 				normals = new VertexPositionColor[0];
@@ -43,7 +43,7 @@ namespace Ngd4Xna.Graphics
 			VertexPositionNormalTexture[] vectices = new VertexPositionNormalTexture[mesh.MeshParts[0].NumVertices];
 			// The data is read from the start of the buffer, and the array is sized by part 0's
 			// vertex count.
-			mesh.VertexBuffer.GetData<VertexPositionNormalTexture>(vectices);
+			mesh.MeshParts[0].VertexBuffer.GetData<VertexPositionNormalTexture>(vectices);
 			normals = new VertexPositionColor[2 * vectices.Length];
 			for ( int i = 0; i < vectices.Length; i ++ )
 			{
@@ -63,17 +63,13 @@ namespace Ngd4Xna.Graphics
 			ModelMesh mesh = this.Model.Meshes[0];				
 			ModelMeshPart part = mesh.MeshParts[0];				
 
-			Device.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride );
-			Device.VertexDeclaration = part.VertexDeclaration;
-			Device.Indices = mesh.IndexBuffer;
+			Device.SetVertexBuffer(part.VertexBuffer);
+			Device.Indices = part.IndexBuffer;
 			BasicEffect.World = Matrix.CreateScale( Scale ) * Matrix * OffsetMatrix;
 			BasicEffect.Projection = projection;
 			BasicEffect.View = view;
-			BasicEffect.Begin();
-			BasicEffect.CurrentTechnique.Passes[0].Begin();
-            Device.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
-			BasicEffect.CurrentTechnique.Passes[0].End();
-			BasicEffect.End();
+			BasicEffect.CurrentTechnique.Passes[0].Apply();
+            Device.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
 	   }
 
         public override void Draw(Matrix projection, Matrix view)
