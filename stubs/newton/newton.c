@@ -652,11 +652,12 @@ EXPORT void NewtonBodyAddBuoyancyForce(void *body, float density, float linearVi
 	if (!planeCallback || !planeCallback((int)B->collision->userID, context, B->matrix, plane))
 		return;
 	bodyAABB(B, &p0, &p1);
-	vec3 n = v3(plane[0], plane[1], plane[2]);
+	/* the managed Plane this crosses as lays out D before its normal */
+	vec3 n = v3(plane[1], plane[2], plane[3]);
 	float lo = 1.0e30f, hi = -1.0e30f;
 	for (int i = 0; i < 8; i++) {
 		vec3 c = v3(i & 1 ? p1.x : p0.x, i & 2 ? p1.y : p0.y, i & 4 ? p1.z : p0.z);
-		float d = vdot(n, c) + plane[3];
+		float d = vdot(n, c) + plane[0];
 		if (d < lo) lo = d;
 		if (d > hi) hi = d;
 	}
