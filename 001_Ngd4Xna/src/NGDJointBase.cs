@@ -250,7 +250,8 @@ namespace Ngd4Xna
 			mHandle = handle;
 			mChildBody = childBody;
 			mParentBody = parentBody;
-			cache.Add(handle, this);
+			// A destroyed joint's handle may come back for a new joint, which then takes it over.
+			cache[handle] = this;
 		}
 
 		public IntPtr Handle

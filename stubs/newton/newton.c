@@ -18,6 +18,7 @@
 #define SLEEP_STEPS 10
 #define SLEEP_SPEED2 1.0e-4f
 #define ROUND_SIDES 12
+#define REST_SPEED 0.5f
 
 typedef void *(*NewtonAllocMemory)(int size);
 typedef void (*NewtonFreeMemory)(void *ptr, int size);
@@ -1123,7 +1124,9 @@ static void makeContacts(World *w, float dt)
 				b->matrix[12 + r] += vget(push, r) * w1;
 			}
 			float vn = vdot(vsub(b->veloc, a->veloc), n);
-			float jn = vn < 0 ? -(1.0f + c->elasticity) * vn / (w0 + w1) : 0;
+			/* a resting contact (approaching slower than REST_SPEED) does not bounce */
+			float bounce = vn < -REST_SPEED ? c->elasticity : 0.0f;
+			float jn = vn < 0 ? -(1.0f + bounce) * vn / (w0 + w1) : 0;
 			vec3 impulse = vscale(n, jn + c->normalAccel * dt / (w0 + w1));
 			vec3 tangents[2] = { c->tangent0, c->tangent1 };
 			for (int t = 0; t < 2; t++) {
