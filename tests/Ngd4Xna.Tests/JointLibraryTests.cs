@@ -42,7 +42,7 @@ namespace Ngd4Xna.Tests
                 Assert.True(spinning > 10);
 
                 front.ApplyTorque(0);
-                front.ApplyBrake(1);
+                front.ApplyBrake(10);
                 rear.ApplyTorque(0);
                 rear.ApplyRollingDrag(0.5f);
                 Run(world, 30);
