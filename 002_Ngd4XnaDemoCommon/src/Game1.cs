@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -71,6 +70,21 @@ namespace Ngd4Xna.Demo.Common
 
             imageFactory = new NGDImageFactory(GraphicsDevice);
             lineDrawer = new NGDLines(GraphicsDevice);
+
+            // A static floor, then a few boxes dropped onto it.
+            for (int i = 0; i < 4; i++)
+            {
+                NGDBox box = (i == 0) ? new NGDBox(world, 20.0f, 1.0f, 20.0f) : new NGDBox(world, 2.0f, 2.0f, 2.0f);
+                NGDBody body = new NGDBody(box);
+                body.Matrix = (i == 0) ? Matrix.CreateTranslation(0.0f, -5.0f, 0.0f) : Matrix.CreateTranslation(3.0f * i - 6.0f, 2.0f * i, 0.0f);
+                if (i > 0)
+                    body.SetMassMatrix(1.0f, 1.0f, 1.0f, 1.0f);
+                body.OnForceAndTorque += BodyForceAndTorque;
+                body.OnTransform += BodyTransform;
+                NGDImageBase image = imageFactory.CreateBoxImage(box, (i == 0) ? NGDColor.WhitePlastic : NGDColor.Random());
+                image.Matrix = body.Matrix;
+                body.ImageData = image;
+            }
         }
 
 
@@ -149,7 +163,7 @@ namespace Ngd4Xna.Demo.Common
             float mass = 0.0f;
             Vector3 inertia = new Vector3();
 
-            body.GetMassMatrix(ref mass, ref inertia);
+            body.GetMassMatrix(out mass, out inertia);
 
             // The force is scaled by mass, so every body accelerates at 9.81 units/s² whatever its
             // mass.

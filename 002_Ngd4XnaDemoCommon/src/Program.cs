@@ -1,0 +1,11 @@
+namespace Ngd4Xna.Demo.Common
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            using (Game1 game = new Game1())
+                game.Run();
+        }
+    }
+}
