@@ -117,7 +117,7 @@ typedef struct Body {
 	World *world;
 	struct Body *prev, *next;
 	Collision *collision;
-	float matrix[16];
+	float matrix[16], stepStart[16];
 	vec3 veloc, omega, force, torque, com, angularDamping;
 	float mass, Ixx, Iyy, Izz, linearDamping;
 	int group, autoSleep, sleeping, frozen, stillSteps, outside, island;
@@ -1141,9 +1141,10 @@ static void makeContacts(World *w, float dt)
 			}
 			a->veloc = vsub(a->veloc, vscale(impulse, w0));
 			b->veloc = vadd(b->veloc, vscale(impulse, w1));
-			if (vn < 0 && vn * vn > SLEEP_SPEED2) {
-				if (isDynamic(a)) wake(a);
-				if (isDynamic(b)) wake(b);
+			/* a hard hit wakes a sleeping body */
+			if (vn < -REST_SPEED) {
+				if (a->sleeping) wake(a);
+				if (b->sleeping) wake(b);
 			}
 		}
 }
@@ -1157,8 +1158,6 @@ static void integrate(Body *b, float dt)
 		mturn(b->matrix, vnorm(w), angle);
 	comWorld = vadd(comWorld, vscale(v, dt));
 	msetrow(b->matrix, 3, vsub(comWorld, mrotate(b->matrix, b->com)));
-	if (b->transformCallback && (vdot(v, v) > 0 || angle > 0))
-		b->transformCallback(b, b->matrix, 0);
 	if (b->autoSleep && vdot(v, v) < SLEEP_SPEED2 && vdot(w, w) < SLEEP_SPEED2) {
 		if (++b->stillSteps >= SLEEP_STEPS) {
 			b->sleeping = 1;
@@ -1171,6 +1170,8 @@ static void integrate(Body *b, float dt)
 static void substep(World *w, float dt)
 {
 	unsigned t0 = clockNow(w);
+	for (Body *b = w->firstBody; b; b = b->next)
+		memcpy(b->stepStart, b->matrix, sizeof(b->matrix));
 	for (Body *b = w->firstBody; b; b = b->next)
 		if (isActive(b)) {
 			b->force = b->torque = v3(0, 0, 0);
@@ -1232,6 +1233,9 @@ static void substep(World *w, float dt)
 	for (int k = 0; k < n; k++) {
 		Body *b = all[k];
 		vec3 p0, p1;
+		/* moved by its speed, a contact or a joint this step */
+		if (b->transformCallback && memcmp(b->stepStart, b->matrix, sizeof(b->matrix)) != 0)
+			b->transformCallback(b, b->matrix, 0);
 		bodyAABB(b, &p0, &p1);
 		int outside = p1.x < w->worldMin.x || p0.x > w->worldMax.x || p1.y < w->worldMin.y || p0.y > w->worldMax.y ||
 			p1.z < w->worldMin.z || p0.z > w->worldMax.z;
