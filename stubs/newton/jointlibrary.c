@@ -10,11 +10,11 @@
 #include <math.h>
 #include <stdlib.h>
 #include <string.h>
+#include "vecmath.h"
 
 #define EXPORT __attribute__((visibility("default")))
 #define MAX_TIRES 16
 
-typedef struct { float x, y, z; } vec3;
 typedef void (*NewtonUserBilateralCallback)(void *joint, float timestep, int threadIndex);
 
 /* the engine's exports this library is written on */
@@ -33,22 +33,6 @@ void NewtonBodyGetOmega(void *body, float *v);
 void NewtonBodySetOmega(void *body, const float *v);
 void NewtonBodyGetAABB(void *body, float *p0, float *p1);
 
-static vec3 v3(float x, float y, float z) { vec3 r = { x, y, z }; return r; }
-static vec3 vadd(vec3 a, vec3 b) { return v3(a.x + b.x, a.y + b.y, a.z + b.z); }
-static vec3 vsub(vec3 a, vec3 b) { return v3(a.x - b.x, a.y - b.y, a.z - b.z); }
-static vec3 vscale(vec3 a, float s) { return v3(a.x * s, a.y * s, a.z * s); }
-static float vdot(vec3 a, vec3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-static vec3 vcross(vec3 a, vec3 b) { return v3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
-static vec3 vnorm(vec3 a) { float l = sqrtf(vdot(a, a)); return l > 1.0e-12f ? vscale(a, 1.0f / l) : a; }
-static vec3 mrow(const float *m, int r) { return v3(m[r * 4], m[r * 4 + 1], m[r * 4 + 2]); }
-static void msetrow(float *m, int r, vec3 v) { m[r * 4] = v.x; m[r * 4 + 1] = v.y; m[r * 4 + 2] = v.z; }
-static vec3 mrotate(const float *m, vec3 v) { return vadd(vadd(vscale(mrow(m, 0), v.x), vscale(mrow(m, 1), v.y)), vscale(mrow(m, 2), v.z)); }
-/* v turned by angle about the unit axis */
-static vec3 vturn(vec3 v, vec3 axis, float angle)
-{
-	float c = cosf(angle), s = sinf(angle);
-	return vadd(vadd(vscale(v, c), vscale(vcross(axis, v), s)), vscale(axis, vdot(axis, v) * (1 - c)));
-}
 static void frame(float *m, vec3 front, vec3 up, vec3 position)
 {
 	msetrow(m, 0, front);

@@ -13,6 +13,7 @@
 #include <pthread.h>
 #include <stdlib.h>
 #include <string.h>
+#include "vecmath.h"
 
 #define EXPORT __attribute__((visibility("default")))
 #define SLEEP_STEPS 10
@@ -41,19 +42,10 @@ typedef struct { float m_accel, m_minFriction, m_maxFriction, m_timestep; } Newt
 typedef unsigned (*NewtonHingeCallback)(void *joint, NewtonHingeSliderUpdateDesc *desc);
 typedef void (*NewtonUserBilateralCallback)(void *joint, float timestep, int threadIndex);
 
-typedef struct { float x, y, z; } vec3;
 
 /* ---------------------------------------------------------------- small vector math */
-static vec3 v3(float x, float y, float z) { vec3 r = { x, y, z }; return r; }
 static vec3 vload(const float *p) { return v3(p[0], p[1], p[2]); }
 static void vstore(float *p, vec3 v) { p[0] = v.x; p[1] = v.y; p[2] = v.z; }
-static vec3 vadd(vec3 a, vec3 b) { return v3(a.x + b.x, a.y + b.y, a.z + b.z); }
-static vec3 vsub(vec3 a, vec3 b) { return v3(a.x - b.x, a.y - b.y, a.z - b.z); }
-static vec3 vscale(vec3 a, float s) { return v3(a.x * s, a.y * s, a.z * s); }
-static float vdot(vec3 a, vec3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-static vec3 vcross(vec3 a, vec3 b) { return v3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
-static float vlen(vec3 a) { return sqrtf(vdot(a, a)); }
-static vec3 vnorm(vec3 a) { float l = vlen(a); return l > 1.0e-12f ? vscale(a, 1.0f / l) : a; }
 static float vget(vec3 a, int i) { return i == 0 ? a.x : (i == 1 ? a.y : a.z); }
 static void vset(vec3 *a, int i, float s) { if (i == 0) a->x = s; else if (i == 1) a->y = s; else a->z = s; }
 static vec3 vperp(vec3 n)
@@ -62,9 +54,6 @@ static vec3 vperp(vec3 n)
 	return vnorm(vcross(n, a));
 }
 
-static vec3 mrow(const float *m, int r) { return v3(m[r * 4], m[r * 4 + 1], m[r * 4 + 2]); }
-static void msetrow(float *m, int r, vec3 v) { m[r * 4] = v.x; m[r * 4 + 1] = v.y; m[r * 4 + 2] = v.z; }
-static vec3 mrotate(const float *m, vec3 v) { return vadd(vadd(vscale(mrow(m, 0), v.x), vscale(mrow(m, 1), v.y)), vscale(mrow(m, 2), v.z)); }
 static vec3 munrotate(const float *m, vec3 v) { return v3(vdot(v, mrow(m, 0)), vdot(v, mrow(m, 1)), vdot(v, mrow(m, 2))); }
 static vec3 mtransform(const float *m, vec3 p) { return vadd(mrotate(m, p), mrow(m, 3)); }
 static vec3 muntransform(const float *m, vec3 p) { return munrotate(m, vsub(p, mrow(m, 3))); }
@@ -77,15 +66,11 @@ static void mmul(const float *a, const float *b, float *out)
 			r[i * 4 + j] = a[i * 4] * b[j] + a[i * 4 + 1] * b[4 + j] + a[i * 4 + 2] * b[8 + j] + a[i * 4 + 3] * b[12 + j];
 	memcpy(out, r, sizeof(r));
 }
-/* rotates the three rows of m about axis by angle (Rodrigues), then makes them orthonormal again */
+/* rotates the three rows of m about axis by angle, then makes them orthonormal again */
 static void mturn(float *m, vec3 axis, float angle)
 {
-	float c = cosf(angle), s = sinf(angle);
-	for (int r = 0; r < 3; r++) {
-		vec3 v = mrow(m, r);
-		vec3 t = vadd(vadd(vscale(v, c), vscale(vcross(axis, v), s)), vscale(axis, vdot(axis, v) * (1 - c)));
-		msetrow(m, r, t);
-	}
+	for (int r = 0; r < 3; r++)
+		msetrow(m, r, vturn(mrow(m, r), axis, angle));
 	vec3 f = vnorm(mrow(m, 0));
 	vec3 u = vnorm(vsub(mrow(m, 1), vscale(f, vdot(f, mrow(m, 1)))));
 	msetrow(m, 0, f);
