@@ -13,7 +13,7 @@ box.SetMassMatrix(1, Vector3.One);
 box.OnForceAndTorque += (body, timestep, threadIndex) => body.AddForce(new Vector3(0, -9.81f, 0));
 
 GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.25));
-for (int i = 1; i <= 8; i++)
+for (int i = 1; i <= 12; i++)
 {
     world.Update(frame);
     Console.WriteLine("t = {0:0.00} s: box at y = {1:0.00}", i * 0.25, box.Matrix.Translation.Y);
