@@ -1028,9 +1028,8 @@ EXPORT void NewtonUserJointSetRowMaximumFriction(void *joint, float f) { Row *r 
 /* ---------------------------------------------------------------- update */
 static unsigned clockNow(World *w) { return w->clock ? w->clock() : 0; }
 
-static int islandRoot(Body **all, int *parent, int i)
+static int islandRoot(int *parent, int i)
 {
-	(void)all;
 	while (parent[i] != i) i = parent[i] = parent[parent[i]];
 	return i;
 }
@@ -1193,19 +1192,19 @@ static void substep(World *w, float dt)
 	}
 	for (Joint *j = w->firstJoint; j; j = j->next)
 		if (isDynamic(j->child) && isDynamic(j->parent))
-			parent[islandRoot(all, parent, j->child->island)] = islandRoot(all, parent, j->parent->island);
+			parent[islandRoot(parent, j->child->island)] = islandRoot(parent, j->parent->island);
 	for (Contact *c = w->contacts; c; c = c->next)
 		if (isDynamic(c->body0) && isDynamic(c->body1))
-			parent[islandRoot(all, parent, c->body0->island)] = islandRoot(all, parent, c->body1->island);
+			parent[islandRoot(parent, c->body0->island)] = islandRoot(parent, c->body1->island);
 	int *frozenIsland = (int *)nalloc(w, sizeof(int) * (n + 1));
 	if (w->islandUpdate) {
 		Body **members = (Body **)nalloc(w, sizeof(Body *) * (n + 1));
 		for (int r = 0; r < n; r++) {
-			if (islandRoot(all, parent, r) != r)
+			if (islandRoot(parent, r) != r)
 				continue;
 			Island island = { members, 0 };
 			for (int k = 0; k < n; k++)
-				if (isActive(all[k]) && islandRoot(all, parent, k) == r)
+				if (isActive(all[k]) && islandRoot(parent, k) == r)
 					members[island.count++] = all[k];
 			if (island.count > 0 && !w->islandUpdate(&island, island.count))
 				frozenIsland[r] = 1;
@@ -1213,7 +1212,7 @@ static void substep(World *w, float dt)
 		nfree(w, members);
 	}
 	for (int k = 0; k < n; k++)
-		if (isActive(all[k]) && !frozenIsland[islandRoot(all, parent, k)])
+		if (isActive(all[k]) && !frozenIsland[islandRoot(parent, k)])
 			integrate(all[k], dt);
 	for (int k = 0; k < n; k++) {
 		Body *b = all[k];
