@@ -809,6 +809,17 @@ EXPORT void NewtonIslandGetBodyAABB(void *island, int index, float *p0, float *p
 }
 
 /* ---------------------------------------------------------------- materials */
+/* the engine's defaults for a pair nobody has set */
+static void pairDefaults(MaterialPair *p)
+{
+	memset(p, 0, sizeof(*p));
+	p->softness = 0.1f;
+	p->elasticity = 0.4f;
+	p->staticFriction = 0.9f;
+	p->kineticFriction = 0.5f;
+	p->collidable = 1;
+}
+
 static MaterialPair *findPair(World *w, int id0, int id1, int create)
 {
 	int a = id0 < id1 ? id0 : id1, b = id0 < id1 ? id1 : id0;
@@ -817,13 +828,9 @@ static MaterialPair *findPair(World *w, int id0, int id1, int create)
 	if (!create)
 		return NULL;
 	MaterialPair *p = (MaterialPair *)nalloc(w, sizeof(MaterialPair));
+	pairDefaults(p);
 	p->id0 = a;
 	p->id1 = b;
-	p->softness = 0.1f;
-	p->elasticity = 0.4f;
-	p->staticFriction = 0.9f;
-	p->kineticFriction = 0.5f;
-	p->collidable = 1;
 	p->next = w->pairs;
 	w->pairs = p;
 	return p;
@@ -1048,9 +1055,7 @@ static void makeContacts(World *w, float dt)
 			MaterialPair *pair = findPair(w, a->group, b->group, 0);
 			MaterialPair defaults;
 			if (!pair) {
-				memset(&defaults, 0, sizeof(defaults));
-				defaults.softness = 0.1f; defaults.elasticity = 0.4f; defaults.staticFriction = 0.9f;
-				defaults.kineticFriction = 0.5f; defaults.collidable = 1;
+				pairDefaults(&defaults);
 				pair = &defaults;
 			}
 			if (!pair->collidable || a->collision->type == SHAPE_NULL || b->collision->type == SHAPE_NULL)
