@@ -18,11 +18,6 @@ namespace Ngd4Xna.Input
             mCurrent = state;
         }
 
-        public MouseState Current
-        {
-            get { return mCurrent; }
-        }
-
         public bool LeftPressed
         {
             get { return mCurrent.LeftButton == ButtonState.Pressed && mPrevious.LeftButton == ButtonState.Released; }
