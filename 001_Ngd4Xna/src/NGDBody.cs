@@ -84,7 +84,7 @@ namespace Ngd4Xna
 
 		/// <summary>
 		/// Wraps an existing native body; unlike the public constructor it leaves native user data
-		/// alone and prepares no force or transform handler.
+		/// alone.
 		/// </summary>
 		internal NGDBody( 
 			IntPtr	handle, 
@@ -97,6 +97,8 @@ namespace Ngd4Xna
             // native code still holds the callback pointer.
             mDestructorHandler = DestructorHandler;
 			NewtonAPI.NewtonBodySetDestructorCallback(handle, mDestructorHandler);
+			mForceAndTorqueHandler = ForceAndTorqueHander;
+			mTransformHandler = TransformHandler;
 		}
 
 		public NGDBody( NGDCollisionBase collision) :base( NewtonAPI.NewtonCreateBody(collision.World.Handle, collision.Handle))
@@ -143,9 +145,9 @@ namespace Ngd4Xna
 		
 		public void AddForceAtLocalPoint(Vector3 force, Vector3 point)
 		{
-			// Point and centre of mass are both local here, so the lever arm needs no transform;
-			// the force itself is passed on unchanged.
-			Vector3 r = point - CenterOfMass;
+			// Point and centre of mass are both local here, so the lever arm is turned into world
+			// space to match the force; the force itself is passed on unchanged.
+			Vector3 r = Vector3.TransformNormal(point - CenterOfMass, Matrix);
 			Vector3 torque = Vector3.Cross(r, force);
 			AddForce(force);
 			AddTorque(torque);
@@ -203,9 +205,8 @@ namespace Ngd4Xna
 			float Iyy,
 			float Izz)
 		{
-			// Inertia arguments are scaled by mass before reaching the engine. Example: mass 2 and
-			// Ixx 3 send 6, so values read back by GetMassMatrix differ from those passed in.
-			NewtonAPI.NewtonBodySetMassMatrix(Handle, mass, Ixx * mass, Iyy * mass, Izz * mass);
+			// Inertia arguments reach the engine as given, so GetMassMatrix reads back what was set.
+			NewtonAPI.NewtonBodySetMassMatrix(Handle, mass, Ixx, Iyy, Izz);
 		}
 
 		public unsafe void SetMassMatrix(

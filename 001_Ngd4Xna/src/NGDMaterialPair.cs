@@ -8,8 +8,9 @@ namespace Ngd4Xna
     public class NGDMaterialPair
     {
         /// <summary>
-        /// Native code holds only these delegate references, so keeping them in fields stops the
-        /// garbage collector from freeing them while callbacks can still fire.
+        /// Native code holds only these delegate references, so keeping them in fields, and the
+        /// pair in the pair event that the static cache keeps, stops the garbage collector from
+        /// freeing them while callbacks can still fire.
         /// </summary>
         private NewtonAPI.NewtonOnAABBOverlap mAABBOverlapHandler;
         private NewtonAPI.NewtonContactProcess mContactProcessHandler;
@@ -83,6 +84,7 @@ namespace Ngd4Xna
             mOnAABBOverlap = onAABBOverlap;
             mOnContactProcess = onProcess;
             materialPairEvent.UserData = userData;
+            materialPairEvent.Pair = this;
 
             NewtonAPI.NewtonMaterialSetCollisionCallback(World.Handle, mID0, mID1, materialPairEvent.Key, mAABBOverlapHandler, mContactProcessHandler);
         }

@@ -12,6 +12,8 @@ namespace Ngd4Xna
     {
         // Dynamic properties
         public object UserData = null;
+        // The pair whose callbacks the engine holds under this event's key
+        internal NGDMaterialPair Pair = null;
 
         // Immutable members
         readonly int mID0 = -1;

@@ -10,7 +10,7 @@ namespace Ngd4Xna
 		public NGDUpVectorJoint(
 			NGDWorld world,
 			Vector3 pinDir,
-			NGDBody body) : base(world, NewtonAPI.NewtonConstraintCreateUpVector(world.Handle, ref pinDir, body.Handle), null, null)
+			NGDBody body) : base(world, NewtonAPI.NewtonConstraintCreateUpVector(world.Handle, ref pinDir, body.Handle), body, null)
 		{
 		}
 		public Vector3 PinDir

@@ -31,6 +31,9 @@ namespace Ngd4Xna
             :
             base(NewtonAPI.NewtonCreate(memAlloc, memFree))
         {
+            // Kept in fields: the engine calls them for every allocation it makes.
+            m_MemAlloc = memAlloc;
+            m_MemFree = memFree;
             Initialize();
 
         }
@@ -53,6 +56,8 @@ namespace Ngd4Xna
         }
 
         private float accumilatedGameTime = 0f;
+        private NewtonAPI.NewtonAllocMemory m_MemAlloc;
+        private NewtonAPI.NewtonFreeMemory m_MemFree;
 
         public void Update(GameTime gameTime)
         {
@@ -74,9 +79,9 @@ namespace Ngd4Xna
 
             accumilatedGameTime += time;
 
-            // Strict comparison: a remainder exactly equal to one step waits for the next call.
-            // With targetFPS 0 the step is infinite and no step ever runs.
-            while (accumilatedGameTime > timestep)
+            // A banked whole step runs now. With targetFPS 0 the step is infinite and no step ever
+            // runs.
+            while (accumilatedGameTime >= timestep)
             {
                 NewtonAPI.NewtonUpdate(Handle, timestep);
                 accumilatedGameTime -= timestep;

@@ -623,26 +623,34 @@ EXPORT void NewtonBodyAddImpulse(void *body, const float *deltaVeloc, const floa
 {
 	if (B->mass <= 0)
 		return;
-	vec3 dv = vload(deltaVeloc);
+	vec3 dv = vload(deltaVeloc), k[3];
 	vec3 r = vsub(vload(point), mtransform(B->matrix, B->com));
-	B->veloc = vadd(B->veloc, dv);
-	B->omega = vadd(B->omega, angularAccel(B, vcross(r, vscale(dv, B->mass))));
+	/* the point's velocity change per unit impulse along each axis; the impulse solves k * j = dv */
+	for (int i = 0; i < 3; i++) {
+		vec3 e = v3(0, 0, 0);
+		vset(&e, i, 1);
+		k[i] = vadd(vscale(e, inv(B->mass)), vcross(angularAccel(B, vcross(r, e)), r));
+	}
+	float det = vdot(k[0], vcross(k[1], k[2]));
+	vec3 j = vscale(v3(vdot(dv, vcross(k[1], k[2])), vdot(k[0], vcross(dv, k[2])), vdot(k[0], vcross(k[1], dv))), 1.0f / det);
+	B->veloc = vadd(B->veloc, vscale(j, inv(B->mass)));
+	B->omega = vadd(B->omega, angularAccel(B, vcross(r, j)));
 	wake(B);
 }
 
 EXPORT void NewtonBodyAddBuoyancyForce(void *body, float density, float linearViscosity, float angularViscosity,
 	const float *gravity, NewtonGetBuoyancyPlane planeCallback, void *context)
 {
-	float plane[4];
-	vec3 p0, p1;
+	float plane[4], m[16];
 	if (!planeCallback || !planeCallback((int)B->collision->userID, context, B->matrix, plane))
 		return;
-	bodyAABB(B, &p0, &p1);
+	shapeMatrix(B->collision, B->matrix, m);
+	vec3 h = halfExtents(B->collision);
 	/* the managed Plane this crosses as lays out D before its normal */
 	vec3 n = v3(plane[1], plane[2], plane[3]);
 	float lo = 1.0e30f, hi = -1.0e30f;
 	for (int i = 0; i < 8; i++) {
-		vec3 c = v3(i & 1 ? p1.x : p0.x, i & 2 ? p1.y : p0.y, i & 4 ? p1.z : p0.z);
+		vec3 c = mtransform(m, v3(i & 1 ? h.x : -h.x, i & 2 ? h.y : -h.y, i & 4 ? h.z : -h.z));
 		float d = vdot(n, c) + plane[0];
 		if (d < lo) lo = d;
 		if (d > hi) hi = d;
@@ -651,8 +659,9 @@ EXPORT void NewtonBodyAddBuoyancyForce(void *body, float density, float linearVi
 	share = share < 0 ? 0 : (share > 1 ? 1 : share);
 	if (share <= 0)
 		return;
-	vec3 size = vsub(p1, p0);
-	float volume = size.x * size.y * size.z * share;
+	/* the shape's own volume: round shapes fill pi/4 of their box, a cone a third of that */
+	float round = B->collision->type == SHAPE_BOX ? 1.0f : (B->collision->type == SHAPE_CONE ? 0.2617994f : 0.7853982f);
+	float volume = 8 * h.x * h.y * h.z * round * share;
 	B->force = vadd(B->force, vscale(vload(gravity), -density * volume));
 	B->force = vsub(B->force, vscale(B->veloc, linearViscosity * share * B->mass));
 	B->torque = vsub(B->torque, vscale(B->omega, angularViscosity * share * B->mass));
@@ -768,6 +777,8 @@ EXPORT int NewtonWorldConvexCast(void *world, const float *matrix, const float *
 	int count = 0;
 	for (Body *b = ((World *)world)->firstBody; b; b = b->next) {
 		vec3 n;
+		if (b->collision->type == SHAPE_NULL)
+			continue;
 		if (prefilter && !prefilter(b, b->collision, userData))
 			continue;
 		bodyAABB(b, &q0, &q1);

@@ -14,7 +14,7 @@ namespace Ngd4Xna.Tests
         }
 
         [Fact]
-        public void MassMatrixInertiaIsScaledByTheMass()
+        public void MassMatrixReadsBackAsSet()
         {
             using (NGDWorld world = new NGDWorld())
             {
@@ -24,10 +24,10 @@ namespace Ngd4Xna.Tests
                 Vector3 inertia;
                 body.GetMassMatrix(out mass, out inertia);
                 Assert.Equal(2, mass);
-                Assert.Equal(new Vector3(6, 8, 10), inertia);
+                Assert.Equal(new Vector3(3, 4, 5), inertia);
                 body.GetInvMass(ref mass, ref inertia);
                 Assert.Equal(0.5f, mass);
-                Assert.Equal(1.0f / 6, inertia.X, 5);
+                Assert.Equal(1.0f / 3, inertia.X, 5);
             }
         }
 
@@ -37,11 +37,13 @@ namespace Ngd4Xna.Tests
             using (NGDWorld world = new NGDWorld())
             {
                 NGDBody body = Box(world, 1, new Vector3(5, 0, 0), 1);
+                body.Matrix = Matrix.CreateRotationY(MathHelper.Pi) * body.Matrix;
                 body.CenterOfMass = new Vector3(0, 1, 0);
                 body.OnForceAndTorque += (b, dt, thread) =>
                 {
                     b.AddForceAtGlobalPoint(new Vector3(0, 0, 1), new Vector3(6, 1, 0));
-                    b.AddForceAtLocalPoint(new Vector3(0, 0, 1), new Vector3(1, 1, 0));
+                    // turned half about y, the local point (-1, 1, 0) lies at the same place in the world
+                    b.AddForceAtLocalPoint(new Vector3(0, 0, 1), new Vector3(-1, 1, 0));
                 };
 
                 world.Update(Elapsed(Step));
@@ -58,13 +60,15 @@ namespace Ngd4Xna.Tests
             using (NGDWorld world = new NGDWorld())
             {
                 NGDBody body = Box(world, 1, Vector3.Zero, 2);
+                // mass 2 and inertia 1 share the impulse 2/3 between the push and the spin
                 body.AddImpulse(new Vector3(1, 0, 0), new Vector3(0, 1, 0));
-                AssertNear(new Vector3(1, 0, 0), body.Velocity);
-                AssertNear(new Vector3(0, 0, -1), body.Omega);
+                AssertNear(new Vector3(1.0f / 3, 0, 0), body.Velocity);
+                AssertNear(new Vector3(0, 0, -2.0f / 3), body.Omega);
+                AssertNear(new Vector3(1, 0, 0), body.Velocity + Vector3.Cross(body.Omega, Vector3.Up));
 
                 Vector3 force = Vector3.Zero;
                 body.CalculateInverseDynamicsForce(0.5f, new Vector3(3, 0, 0), ref force);
-                AssertNear(new Vector3(8, 0, 0), force);
+                AssertNear(new Vector3(2 * (3 - 1.0f / 3) / 0.5f, 0, 0), force);
             }
         }
 
@@ -123,11 +127,12 @@ namespace Ngd4Xna.Tests
         }
 
         [Fact]
-        public void BuoyancyLiftsTheSubmergedShareOfABody()
+        public void BuoyancyLiftsTheSubmergedShareOfATurnedBody()
         {
             using (NGDWorld world = new NGDWorld())
             {
                 NGDBody body = Box(world, 1, Vector3.Zero, 1);
+                body.Matrix = Matrix.CreateRotationY(MathHelper.PiOver4);
                 Plane surface = new Plane(Vector3.Up, 0);
                 bool inFluid = true;
                 body.OnForceAndTorque += (b, dt, t) =>

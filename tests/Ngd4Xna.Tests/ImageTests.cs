@@ -139,21 +139,23 @@ namespace Ngd4Xna.Tests
         }
 
         [Fact]
-        public void ModelDrawsWithItsOwnEffectsAndDraw2WithTheImageEffectScaled()
+        public void ModelDrawsScaledAtItsOffsetWithItsOwnEffectsAndDraw2WithTheImageEffect()
         {
             UIThread.Run(() =>
             {
                 Model model = QuadModel(Screen.Device);
                 NGDModelImage image = new NGDModelImage(Screen.Device, model, new Vector3(0.5f, 0.5f, 1), Screen.Effect());
-                image.Matrix = Matrix.CreateTranslation(0.5f, 0, 0);
+                image.Matrix = Matrix.CreateRotationZ(MathHelper.PiOver2);
+                image.OffsetMatrix = Matrix.CreateTranslation(1, 0, 0);
+                // the quad shrinks to 1 x 1, moves 1 along x and turns a quarter about z: centred at (0, 1)
 
                 Color[] lit = DrawImage(image, Front, Vector3.Up);
-                Assert.NotEqual(Color.Black, Screen.At(lit, 32 + 20, 32));
-                Assert.Equal(Color.Black, Screen.At(lit, 32 - 12, 32));
+                Assert.NotEqual(Color.Black, Screen.At(lit, 32, 32 - 16));
+                Assert.Equal(Color.Black, Screen.At(lit, 32, 32 + 8));
 
                 Color[] scaled = Screen.Draw(() => image.Draw2(Screen.Projection, Screen.ViewFrom(Front, Vector3.Up)));
-                Assert.Equal(Color.White, Screen.At(scaled, 32 + 12, 32));
-                Assert.Equal(Color.Black, Screen.At(scaled, 32 + 20, 32));
+                Assert.Equal(Color.White, Screen.At(scaled, 32, 32 - 16));
+                Assert.Equal(Color.Black, Screen.At(scaled, 32 + 16, 32));
             });
         }
 
@@ -168,6 +170,7 @@ namespace Ngd4Xna.Tests
                 NGDColor.ApplyColor(ruby, ref effect);
 
                 Assert.Equal(ruby.Alpha, effect.Alpha);
+                Assert.Equal(ruby.Ambiant, effect.AmbientLightColor);
                 Assert.Equal(ruby.Diffuse, effect.DiffuseColor);
                 Assert.Equal(ruby.Specular, effect.SpecularColor);
                 Assert.Equal(ruby.SpecularPower, effect.SpecularPower);

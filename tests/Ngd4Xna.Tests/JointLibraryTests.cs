@@ -34,7 +34,12 @@ namespace Ngd4Xna.Tests
                 front.ApplyTorque(5);
                 front.SteerAngle = 0.3f;
                 rear.ApplyTorque(5);
+                int pushes = 0, moves = 0;
+                front.Body.OnForceAndTorque += (b, dt, thread) => pushes++;
+                front.Body.OnTransform += (NGDBody b, ref Matrix m, int thread) => moves++;
                 Run(world, 30);
+                Assert.Equal(30, pushes);
+                Assert.Equal(30, moves);
                 Assert.Equal(0.3f, front.SteerAngle);
                 Assert.Equal((float)Math.Cos(0.3), Vector3.Dot(front.Body.Matrix.Right, Vector3.UnitZ), 3);
                 Assert.True(Vector3.Distance(new Vector3(3, 1, 2), front.Body.Matrix.Translation) < 1.0e-3f);

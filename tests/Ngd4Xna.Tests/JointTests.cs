@@ -84,6 +84,7 @@ namespace Ngd4Xna.Tests
                 NGDBody a = Box(world, 1, Vector3.Zero, 1), b = Box(world, 1, Vector3.One, 1), c = Box(world, 1, -Vector3.One, 1);
                 NGDBallJoint ab = new NGDBallJoint(world, Vector3.Zero, a, b);
                 NGDUpVectorJoint up = new NGDUpVectorJoint(world, Vector3.Up, c);
+                Assert.Same(c, up.ChildBody);
                 NGDHingeJoint ca = new NGDHingeJoint(world, Vector3.Zero, Vector3.UnitZ, c, a);
 
                 Assert.Same(ab, a.GetFirstJoint());
@@ -185,22 +186,42 @@ namespace Ngd4Xna.Tests
             }
         }
 
+        /// <summary>
+        /// Records the directions of the angular rows up-vector 2 submits.
+        /// </summary>
+        class UpVector2Rows : NGDUpVector2
+        {
+            public List<Vector3> Rows = new List<Vector3>();
+
+            public UpVector2Rows(NGDWorld world, Vector3 pinDir, NGDBody body) : base(world, pinDir, body) { }
+
+            protected override void AddAngularRow(float relativeAngle, Vector3 dir)
+            {
+                Rows.Add(dir);
+                base.AddAngularRow(relativeAngle, dir);
+            }
+        }
+
         [Fact]
-        public void UpVector2FramesThePin()
+        public void UpVector2FramesThePinAndHoldsBothAxesAcrossIt()
         {
             using (NGDWorld world = new NGDWorld())
             {
                 NGDBody body = Box(world, 1, new Vector3(0, 2, 0), 1);
-                NGDUpVector2 up = new NGDUpVector2(world, new Vector3(0, 3, 0), body);
+                UpVector2Rows up = new UpVector2Rows(world, new Vector3(0, 3, 0), body);
                 Assert.Equal(Vector3.Up, up.LocalMatrix1.Forward);
                 Assert.Equal(new Vector3(0, 2, 0), up.LocalMatrix1.Translation);
 
-                up.PinDir = new Vector3(0, 0, -2);
-                Assert.Equal(Vector3.Forward, up.LocalMatrix0.Forward);
-                Assert.Equal(0, Vector3.Dot(up.LocalMatrix0.Up, up.LocalMatrix0.Forward), 5);
-                Assert.Equal(up.LocalMatrix0.Forward, Vector3.Cross(up.LocalMatrix0.Up, up.LocalMatrix0.Right));
-                body.Omega = Vector3.UnitX;
-                Run(world, 3);
+                // tilted about z, the rows turn about z back to the pin and hold the axis across both
+                body.Matrix = Matrix.CreateRotationZ(0.1f) * Matrix.CreateTranslation(0, 2, 0);
+                Run(world, 1);
+                Assert.Equal(2, up.Rows.Count);
+                Assert.True(Vector3.Distance(-Vector3.UnitZ, up.Rows[0]) < 1.0e-4f);
+                Assert.True(Vector3.Distance(Vector3.UnitX, up.Rows[1]) < 1.0e-4f);
+
+                up.PinDir = new Vector3(2, 0, 0);
+                Assert.Equal(Vector3.Right, up.LocalMatrix1.Forward);
+                Assert.Equal(up.LocalMatrix1.Forward, Vector3.Cross(up.LocalMatrix1.Up, up.LocalMatrix1.Right));
             }
         }
 

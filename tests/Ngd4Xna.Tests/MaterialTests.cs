@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Xunit;
 using static Ngd4Xna.Tests.Physics;
@@ -110,7 +112,37 @@ namespace Ngd4Xna.Tests
                 NGDContactJoint first = box.GetFirstContactJoint();
                 Assert.NotEqual(IntPtr.Zero, first.Handle);
                 Assert.Equal(IntPtr.Zero, box.NextContactJoint(first).Handle);
-                GC.KeepAlive(pair);
+            }
+        }
+
+        /// <summary>
+        /// A world whose allocator delegates and collision pair only the library keeps; counts
+        /// allocations, frees and contacts.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static NGDWorld WorldWithDroppedCallbacks(int[] counts)
+        {
+            NGDWorld world = new NGDWorld(
+                size => { counts[0]++; return Marshal.AllocHGlobal(size); },
+                (p, size) => { counts[1]++; Marshal.FreeHGlobal(p); });
+            Scene(world, new Vector3(0, 3, 0));
+            new NGDMaterialPair(world, 0, 0).SetCollisionEvents(null, (joint, timestep, thread) => counts[2]++, null);
+            return world;
+        }
+
+        [Fact]
+        public void DroppedPairsAndAllocatorsStillAnswerAfterACollection()
+        {
+            int[] counts = new int[3];
+            using (NGDWorld world = WorldWithDroppedCallbacks(counts))
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                int allocations = counts[0], frees = counts[1];
+                Run(world, 60);
+                Assert.True(counts[0] > allocations);
+                Assert.True(counts[1] > frees);
+                Assert.True(counts[2] > 0);
             }
         }
 

@@ -34,6 +34,10 @@ namespace Ngd4Xna.Tests
                 body.AutoSleep = false;
                 body.OnForceAndTorque += (b, dt, thread) => steps.Add(dt);
 
+                // a whole banked step runs, split by the minimum frame rate 60
+                world.Update(Elapsed(0.25), 4);
+                Assert.Equal(15, steps.Count);
+                steps.Clear();
                 world.Update(Elapsed(0.04), 60);
                 Assert.Equal(2, steps.Count);
                 Assert.Equal(1.0f / 60, steps[0], 5);
@@ -100,8 +104,6 @@ namespace Ngd4Xna.Tests
             world.Dispose();
             Assert.Equal(0, live);
             Assert.Equal(before, world.MemoryUsed);
-            GC.KeepAlive(alloc);
-            GC.KeepAlive(free);
         }
 
         [Fact]
@@ -205,6 +207,8 @@ namespace Ngd4Xna.Tests
             {
                 NGDBody far = Box(world, 1, new Vector3(0, 0, -5), 0);
                 NGDBody near = Box(world, 1, Vector3.Zero, 0);
+                // a body with no shape is passed through
+                new NGDBody(new NGDNullCollision(world)).Matrix = Matrix.CreateTranslation(0, 0, 5);
                 NGDBox shape = new NGDBox(world, 1, 1, 1);
                 NGDWorld.ConvexCastReturnInfo[] info = new NGDWorld.ConvexCastReturnInfo[4];
                 float hitParam = 1;

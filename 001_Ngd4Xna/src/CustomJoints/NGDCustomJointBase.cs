@@ -68,7 +68,7 @@ namespace Ngd4Xna.CustomJoints
             NewtonAPI.NewtonUserJointAddLinearRow(Handle, ref pivot0, ref pivot1, ref dir);
         }
 
-        protected void AddAngularRow(float relativeAngle, Vector3 dir)
+        protected virtual void AddAngularRow(float relativeAngle, Vector3 dir)
         {
             NewtonAPI.NewtonUserJointAddAngularRow(Handle, relativeAngle, ref dir);
         }

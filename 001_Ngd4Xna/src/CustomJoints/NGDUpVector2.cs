@@ -22,9 +22,9 @@ namespace Ngd4Xna.CustomJoints
         public Vector3 PinDir
         {
             get { return mPinDir; }
-            // Only LocalMatrix0 is rebuilt, and without the translation the constructor set, so
-            // the new pin takes effect on the next SubmitConstraint.
-            set { mPinDir = value; LocalMatrix0 = NGDMathHelper.GramSchmidt(mPinDir); }
+            // Only the world-side target LocalMatrix1 is rebuilt, and without the translation the
+            // constructor set, so the new pin takes effect on the next SubmitConstraint.
+            set { mPinDir = value; LocalMatrix1 = NGDMathHelper.GramSchmidt(mPinDir); }
         }
 
         public override void GetInfo(ref NGDJointRecord info)
@@ -54,8 +54,7 @@ namespace Ngd4Xna.CustomJoints
                 // smaller angle than it really is.
                 float angle = (float)Math.Asin(mag);
                 AddAngularRow(angle, v);
-                // Vector3 * Vector3 in XNA multiplies component by component, not a cross product.
-                Vector3 angularProd = v * matrix1.Forward;
+                Vector3 angularProd = Vector3.Cross(v, matrix1.Forward);
                 AddAngularRow(0.0f, angularProd);
             }
             else

@@ -112,6 +112,10 @@ namespace Ngd4Xna.Graphics
         /// </summary>
         public static void ApplyColor(NGDColor color, ref BasicEffect effect)
         {
+            // This runs first and turns lighting on with the effect's three default directional
+            // lights, so it cannot overwrite the colours set below. Without lighting, the diffuse,
+            // specular and power values have no visible effect.
+            effect.EnableDefaultLighting();
             effect.Alpha = color.Alpha;
             effect.AmbientLightColor = color.Ambiant;
             effect.DiffuseColor = color.Diffuse;
@@ -121,10 +125,6 @@ namespace Ngd4Xna.Graphics
             // and above used for the gems, from being smeared across whole triangles.
             effect.PreferPerPixelLighting = true;
             effect.VertexColorEnabled = false;
-            // This runs last and turns lighting on with the effect's three default directional
-            // lights. Without lighting, the diffuse, specular and power values set above have no
-            // visible effect.
-            effect.EnableDefaultLighting();
         }
 
         /// <summary>

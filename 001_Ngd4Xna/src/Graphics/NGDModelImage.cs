@@ -56,7 +56,7 @@ namespace Ngd4Xna.Graphics
 
         /// <summary>
         /// Draws only the first mesh part with the shared effect. Scale comes first, so it acts in
-        /// model space before the body matrix and offset are applied.
+        /// model space before the offset and the body matrix are applied.
         /// </summary>
         public void Draw2(Matrix projection, Matrix view)
         {
@@ -65,7 +65,7 @@ namespace Ngd4Xna.Graphics
 
 			Device.SetVertexBuffer(part.VertexBuffer);
 			Device.Indices = part.IndexBuffer;
-			BasicEffect.World = Matrix.CreateScale( Scale ) * Matrix * OffsetMatrix;
+			BasicEffect.World = Matrix.CreateScale( Scale ) * OffsetMatrix * Matrix;
 			BasicEffect.Projection = projection;
 			BasicEffect.View = view;
 			BasicEffect.CurrentTechnique.Passes[0].Apply();
@@ -79,13 +79,13 @@ namespace Ngd4Xna.Graphics
             Model.CopyAbsoluteBoneTransformsTo(transforms);
             foreach(ModelMesh mesh in Model.Meshes)
             {
-                // Every effect on the model must be a BasicEffect, or this cast throws. Scale is
-                // not applied on this path.
+                // Every effect on the model must be a BasicEffect, or this cast throws. Scale and
+                // offset act after the mesh's bone transform, before the body matrix.
                 foreach (BasicEffect effect in mesh.Effects)
                 {
                     effect.EnableDefaultLighting();
                     effect.PreferPerPixelLighting = true;
-                    effect.World = transforms[mesh.ParentBone.Index] * Matrix;
+                    effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale( Scale ) * OffsetMatrix * Matrix;
                     effect.View = view;
                     effect.Projection = projection;
                 }
