@@ -77,15 +77,16 @@ namespace Ngd4Xna.Graphics
             // Absolute transforms place each mesh by its whole bone chain, not only its own bone.
             Matrix[] transforms = new Matrix[Model.Bones.Count];
             Model.CopyAbsoluteBoneTransformsTo(transforms);
+            // Scale and offset act after each mesh's bone transform, before the body matrix.
+            Matrix world = Matrix.CreateScale( Scale ) * OffsetMatrix * Matrix;
             foreach(ModelMesh mesh in Model.Meshes)
             {
-                // Every effect on the model must be a BasicEffect, or this cast throws. Scale and
-                // offset act after the mesh's bone transform, before the body matrix.
+                // Every effect on the model must be a BasicEffect, or this cast throws.
                 foreach (BasicEffect effect in mesh.Effects)
                 {
                     effect.EnableDefaultLighting();
                     effect.PreferPerPixelLighting = true;
-                    effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale( Scale ) * OffsetMatrix * Matrix;
+                    effect.World = transforms[mesh.ParentBone.Index] * world;
                     effect.View = view;
                     effect.Projection = projection;
                 }
