@@ -15,7 +15,7 @@ namespace Ngd4Xna
         private NewtonAPI.NewtonBallCallback mNewtonBallCallback;
 
         public NGDBallJoint(NGDWorld world, Vector3 pivotPoint, NGDBody childBody,NGDBody parentBody)
-            : base(world, NewtonAPI.NewtonConstraintCreateBall(world.Handle,ref pivotPoint, childBody.Handle, parentBody.Handle), childBody,parentBody)
+            : base(world, NewtonAPI.NewtonConstraintCreateBall(world.Handle,ref pivotPoint, childBody.Handle, (parentBody == null) ? IntPtr.Zero : parentBody.Handle), childBody,parentBody)
         {
             mPivotPoint = pivotPoint;
             

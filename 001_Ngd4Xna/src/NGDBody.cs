@@ -145,9 +145,10 @@ namespace Ngd4Xna
 		
 		public void AddForceAtLocalPoint(Vector3 force, Vector3 point)
 		{
-			// Point and centre of mass are both local here, so the lever arm is turned into world
-			// space to match the force; the force itself is passed on unchanged.
+			// Force, point and centre of mass are all local here, so the lever arm and the force
+			// are both turned into world space, where the engine applies them.
 			Vector3 r = Vector3.TransformNormal(point - CenterOfMass, Matrix);
+			force = Vector3.TransformNormal(force, Matrix);
 			Vector3 torque = Vector3.Cross(r, force);
 			AddForce(force);
 			AddTorque(torque);

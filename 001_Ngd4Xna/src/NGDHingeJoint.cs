@@ -20,7 +20,7 @@ namespace Ngd4Xna
         private NewtonAPI.NewtonHingeCallback mNewtonHingeCallback;
 
         public NGDHingeJoint(NGDWorld world, Vector3 pivotPoint, Vector3 pinDir, NGDBody childBody, NGDBody parentBody)
-            : base(world,NewtonAPI.NewtonConstraintCreateHinge(world.Handle, ref pivotPoint, ref pinDir, childBody.Handle, parentBody.Handle), childBody,parentBody)
+            : base(world,NewtonAPI.NewtonConstraintCreateHinge(world.Handle, ref pivotPoint, ref pinDir, childBody.Handle, (parentBody == null) ? IntPtr.Zero : parentBody.Handle), childBody,parentBody)
         {
             mPivotPoint = pivotPoint;
             mPinDir = pinDir;

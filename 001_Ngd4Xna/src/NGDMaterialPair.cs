@@ -17,6 +17,7 @@ namespace Ngd4Xna
         internal AABBOverlapEvent mOnAABBOverlap;
         internal ContactProcessEvent mOnContactProcess;
 
+        private NGDMaterialPairEvent mPairEvent;
         private NGDWorld mWorld;
         private int mID0;
         private int mID1;
@@ -73,13 +74,14 @@ namespace Ngd4Xna
 
         /// <summary>
         /// Calling this again replaces both callbacks for the whole pair, since the handlers read
-        /// the fields rather than per-event state.
+        /// the fields rather than per-event state, and reuses the pair's event.
         /// </summary>
         public void SetCollisionEvents(AABBOverlapEvent onAABBOverlap, ContactProcessEvent onProcess, Object userData)
         {
             // The pair event's Key is stored as native pair user data, which is how the handlers
             // find this event again from a raw material handle.
-            NGDMaterialPairEvent materialPairEvent = new NGDMaterialPairEvent(mID0, mID1);
+            if (mPairEvent == null) mPairEvent = new NGDMaterialPairEvent(mID0, mID1);
+            NGDMaterialPairEvent materialPairEvent = mPairEvent;
 
             mOnAABBOverlap = onAABBOverlap;
             mOnContactProcess = onProcess;
@@ -122,7 +124,7 @@ namespace Ngd4Xna
                 if (mOnAABBOverlap != null)
                 {
                     // The material handle is valid only during this callback, so it is refreshed
-                    // on the shared event before user code sees it.
+                    // on the shared event, for this thread, before user code sees it.
                     materialPairEvent.Handle = materialHandle;
 
                     NGDBody body0 = NGDBody.InstanceOf(body0Handle);

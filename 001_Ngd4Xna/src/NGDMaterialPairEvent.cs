@@ -44,9 +44,11 @@ namespace Ngd4Xna
 
         /// <summary>
         /// Stays zero until it is assigned outside this constructor; every accessor and modifier
-        /// passes it to the native call as it stands.
+        /// passes it to the native call as it stands. Each thread keeps its own, so solver threads
+        /// handling overlaps of the same pair at once do not overwrite one another's material.
         /// </summary>
-        internal IntPtr Handle = IntPtr.Zero;
+        readonly System.Threading.ThreadLocal<IntPtr> mHandle = new System.Threading.ThreadLocal<IntPtr>();
+        internal IntPtr Handle { get { return mHandle.Value; } set { mHandle.Value = value; } }
 
         internal NGDMaterialPairEvent(int id0, int id1) 
         { 

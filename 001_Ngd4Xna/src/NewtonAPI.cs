@@ -503,14 +503,14 @@ namespace Ngd4Xna
         /// given.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern int NewtonCollisionCollide(IntPtr newtonWorld, int pMaxSize, IntPtr pCollisionA, ref Matrix matrixA, IntPtr pCollisionB, ref Matrix matrixB, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] ref Vector3[] contacts, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] ref Vector3[] normals, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] ref float[] penetration);
+        public static extern int NewtonCollisionCollide(IntPtr newtonWorld, int pMaxSize, IntPtr pCollisionA, ref Matrix matrixA, IntPtr pCollisionB, ref Matrix matrixB, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] [Out] Vector3[] contacts, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] [Out] Vector3[] normals, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] [Out] float[] penetration);
 
         /// <summary>
         /// The result arrays should hold at least maxSize entries, as for the discrete collide
         /// call.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern int NewtonCollisionCollideContinue(IntPtr newtonWorld, int maxSize, float timestamp, IntPtr collisionA, ref Matrix matrixA, ref Vector3 velocA, ref Vector3 omegaA, IntPtr collisionB, ref Matrix matrixB, ref Vector3 velocB, ref Vector3 omegaB, ref float pTimeOfImpact, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] ref Vector3[] contacts, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] ref Vector3[] normals, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] ref float[] penetration);
+        public static extern int NewtonCollisionCollideContinue(IntPtr newtonWorld, int maxSize, float timestamp, IntPtr collisionA, ref Matrix matrixA, ref Vector3 velocA, ref Vector3 omegaA, IntPtr collisionB, ref Matrix matrixB, ref Vector3 velocB, ref Vector3 omegaB, ref float pTimeOfImpact, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] [Out] Vector3[] contacts, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] [Out] Vector3[] normals, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] [Out] float[] penetration);
 
         [DllImport("Newton.dll")]
         public static extern void NewtonCollisionSupportVertex(IntPtr collision, ref Vector3 dir, ref Vector3 vertex);
@@ -1308,10 +1308,9 @@ namespace Ngd4Xna
         public struct NewtonJointRecord
         {
             /// <summary>
-            /// The attachment data is split into one float followed by a Matrix, and both are kept
-            /// as they stand. They are read in order to match the native field sequence.
+            /// The two attachment matrices, one for each body, in the native field sequence.
             /// </summary>
-            public float m_attachmenMatrix_0;
+            public Matrix m_attachmenMatrix_0;
             public Matrix m_attachmenMatrix_1;
             public Vector3 m_minLinearDof;
             public Vector3 m_maxLinearDof;
@@ -1423,7 +1422,7 @@ namespace Ngd4Xna
         /// and count.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void NewtonUserMeshCollisionGetFacesInAABB(IntPtr userData, Vector3 p0, Vector3 p1, ref Vector3[] vertexArray, ref int vertexCount, ref int vertexStrideInBytes, ref int[] indexList, int maxIndexCount, ref int[] userDataList);
+        public delegate void NewtonUserMeshCollisionGetFacesInAABB(IntPtr userData, ref Vector3 p0, ref Vector3 p1, ref Vector3[] vertexArray, ref int vertexCount, ref int vertexStrideInBytes, ref int[] indexList, int maxIndexCount, ref int[] userDataList);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate float NewtonUserMeshCollisionRayHitCallback(ref NewtonUserMeshCollisionRayHitDesc lineDescData);

@@ -42,8 +42,9 @@ namespace Ngd4Xna.Tests
                 body.OnForceAndTorque += (b, dt, thread) =>
                 {
                     b.AddForceAtGlobalPoint(new Vector3(0, 0, 1), new Vector3(6, 1, 0));
-                    // turned half about y, the local point (-1, 1, 0) lies at the same place in the world
-                    b.AddForceAtLocalPoint(new Vector3(0, 0, 1), new Vector3(-1, 1, 0));
+                    // turned half about y, the local point (-1, 1, 0) and force (0, 0, -1) are the
+                    // world ones above
+                    b.AddForceAtLocalPoint(new Vector3(0, 0, -1), new Vector3(-1, 1, 0));
                 };
 
                 world.Update(Elapsed(Step));

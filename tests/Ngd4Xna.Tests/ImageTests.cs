@@ -89,6 +89,9 @@ namespace Ngd4Xna.Tests
                 Color[] side = DrawImage(open, Front, Vector3.Up);
                 Assert.Equal(Color.White, Screen.At(side, 32 + 14, 32));
                 Assert.Equal(Color.Black, Screen.At(side, 32 + 18, 32));
+                // four sides: the last quad, at the back above the axis, runs on to U 1 (column 3)
+                NGDCylinderImage square = new NGDCylinderImage(Screen.Device, 1, 2, 4, false, Screen.Effect(Atlas()));
+                Assert.Equal(180, Screen.At(DrawImage(square, -Front, Vector3.Up), 36, 24).R);
             });
         }
 

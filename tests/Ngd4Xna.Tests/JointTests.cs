@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Ngd4Xna.CustomJoints;
 using Xunit;
@@ -21,10 +22,15 @@ namespace Ngd4Xna.Tests
                 int changes = 0;
                 ball.OnChange += j => { Assert.Same(ball, j); changes++; };
                 child.Omega = new Vector3(0, 0, Spin);
+                // with no parent the joint holds to the world
+                NGDBody loose = Box(world, 1, new Vector3(0, 5, 0), 1);
+                NGDBallJoint toWorld = new NGDBallJoint(world, new Vector3(0, 5, 0), loose, null);
+                loose.Omega = new Vector3(0, 0, Spin);
 
                 Run(world, 30);
 
                 Assert.Equal(30, changes);
+                Assert.Equal(Spin * 0.5f, toWorld.Angle.Z, 3);
                 Assert.Equal(Spin, ball.Omega.Z, 4);
                 Assert.Equal(Spin * 0.5f, ball.Angle.Z, 3);
                 Assert.Equal(0, ball.Angle.X, 3);
@@ -42,11 +48,16 @@ namespace Ngd4Xna.Tests
                 int changes = 0;
                 hinge.OnChange += j => { changes++; return 0; };
                 child.Omega = new Vector3(Spin, 0, 0);
+                // with no parent the joint holds to the world
+                NGDBody loose = Box(world, 1, new Vector3(0, 5, 0), 1);
+                NGDHingeJoint toWorld = new NGDHingeJoint(world, new Vector3(0, 5, 0), Vector3.UnitX, loose, null);
+                loose.Omega = new Vector3(Spin, 0, 0);
 
                 Run(world, 30);
 
                 Assert.Equal(30, changes);
                 Assert.Equal(Spin * 0.5f, hinge.Angle, 3);
+                Assert.Equal(Spin * 0.5f, toWorld.Angle, 3);
                 Assert.Equal(Spin, hinge.Omega, 4);
             }
         }
@@ -143,6 +154,8 @@ namespace Ngd4Xna.Tests
                 Assert.True(Vector3.Distance(new Vector3(1, 0.1f, 0), probe.Child[1].Translation) < 1.0e-4f);
                 Assert.Equal(new Vector3(1, 0, 0), probe.Parent[1].Translation);
                 Assert.Equal(Vector3.UnitX, probe.Parent[1].Forward);
+                // the engine's info record holds both attachment matrices before the limits
+                Assert.Equal(128, Marshal.OffsetOf<NewtonAPI.NewtonJointRecord>("m_minLinearDof").ToInt32());
             }
         }
 
@@ -243,6 +256,12 @@ namespace Ngd4Xna.Tests
                 Run(world, 1);
                 Assert.True(a.Force.X < 0);
                 Assert.True(b.Force.X > 0);
+
+                // attach points together: no direction, so no force
+                b.Matrix = a.Matrix;
+                Run(world, 1);
+                Assert.Equal(Vector3.Zero, a.Force);
+                Assert.Equal(Vector3.Zero, b.Force);
             }
         }
     }

@@ -44,9 +44,9 @@ namespace Ngd4Xna.CustomJoints
                 // Positive when compressed, so the force pushes the points apart; negative when
                 // stretched, so it pulls them together.
                 float stretch = RestLength - dir.Length();
-                // If the attach points coincide the length is zero and Normalize gives NaN, which
-                // then poisons the force.
-                dir.Normalize();
+                // If the attach points coincide there is no direction to push along, so the force
+                // stays zero rather than the NaN that Normalize would give.
+                if (dir != Vector3.Zero) dir.Normalize();
                 Vector3 forceAtTop = dir * Coeficient * stretch;
 
                 body.AddForceAtGlobalPoint(forceAtTop, ChildAttachPointGlobal);
@@ -57,7 +57,7 @@ namespace Ngd4Xna.CustomJoints
 
 
                 float stretch = RestLength - dir.Length();
-                dir.Normalize();
+                if (dir != Vector3.Zero) dir.Normalize();
 
                 Vector3 forceAtTop = dir * Coeficient * stretch;
                 body.AddForceAtGlobalPoint(forceAtTop, ParentAttachPointGlobal);

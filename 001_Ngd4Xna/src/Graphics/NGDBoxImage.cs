@@ -73,7 +73,9 @@ namespace Ngd4Xna.Graphics
         public void SetTextureRepeat(int repeatU, int repeatV)
         {
             // This rebuilds the whole vertex buffer from the current dimensions and replaces the
-            // atlas layout with one where every face shows the full texture.
+            // atlas layout with one where every face shows the full texture; the old buffer is
+            // released first.
+            vertexBuffer.Dispose();
             InitVertices(repeatU, repeatV);
         }
 

@@ -158,7 +158,8 @@ namespace Ngd4Xna.Graphics
 
             List<VertexPositionNormalTexture> vertsList = new List<VertexPositionNormalTexture>();
 
-            for (int i = 0; i < Sides; i++)
+            // One pair more than the sides: the last pair, at a full turn, closes the seam with U 1.
+            for (int i = 0; i <= Sides; i++)
             {
                 float height = Length / 2;
                 float heightY = Radius * (float)Math.Cos(u);
@@ -182,14 +183,14 @@ namespace Ngd4Xna.Graphics
 
             for (int i = 0; i < Sides; i++)
             {
-                // Two triangles per quad join the pair at angle i to the pair at i+1. The modulo
-                // by 2*Sides wraps the final quad onto vertices 0 and 1.
-                sideIndexes[6 * i + 0] = (2 * i) % (2 * Sides);
-                sideIndexes[6 * i + 1] = (2 * i + 1) % (2 * Sides);
-                sideIndexes[6 * i + 2] = (2 * i + 2) % (2 * Sides);
-                sideIndexes[6 * i + 3] = (2 * i + 2) % (2 * Sides);
-                sideIndexes[6 * i + 4] = (2 * i + 1) % (2 * Sides);
-                sideIndexes[6 * i + 5] = (2 * i + 3) % (2 * Sides);
+                // Two triangles per quad join the pair at angle i to the pair at i+1. The final
+                // quad ends on the seam pair, not back on vertices 0 and 1 whose U is 0.
+                sideIndexes[6 * i + 0] = 2 * i;
+                sideIndexes[6 * i + 1] = 2 * i + 1;
+                sideIndexes[6 * i + 2] = 2 * i + 2;
+                sideIndexes[6 * i + 3] = 2 * i + 2;
+                sideIndexes[6 * i + 4] = 2 * i + 1;
+                sideIndexes[6 * i + 5] = 2 * i + 3;
             }
 
 
@@ -218,6 +219,7 @@ namespace Ngd4Xna.Graphics
 
             // Calculate UV
             CalcUV(ref sideVertices);
+            sideVertices[2 * Sides].TextureCoordinate.X = sideVertices[2 * Sides + 1].TextureCoordinate.X = 1f;
         }
 
         //=================================================================================
