@@ -1,7 +1,7 @@
 /*
  * JointLibrary.dll stand-in, written for this project: NOT the engine's joint library.
  *
- * The native joint library behind 001_Ngd4Xna/src/JointLibraryAPI.cs cannot be had here. This
+ * The native joint library behind Ngd4Xna/src/JointLibraryAPI.cs cannot be had here. This
  * file exports the functions the vehicle and player controller wrappers call, built, as the real
  * one is, on the engine's exported functions only (here the Newton.dll stand-in beside it), so the
  * bodies and joints it makes are the world's own. Each vehicle and each player controller is a

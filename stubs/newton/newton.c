@@ -1,7 +1,7 @@
 /*
  * Newton.dll stand-in, written for this project: NOT the physics engine.
  *
- * The native engine the library binds (001_Ngd4Xna/src/NewtonAPI.cs) cannot be had here. This
+ * The native engine the library binds (Ngd4Xna/src/NewtonAPI.cs) cannot be had here. This
  * file exports the functions the library calls, with the C signatures the binding declares, and
  * computes every answer from what the caller gave it: bodies integrate forces, contacts come from
  * overlapping bounding boxes, joints report the bodies' relative motion but do not hold them, and
