@@ -21,7 +21,7 @@ namespace Ngd4Xna
             
             // The native side keeps only a function pointer, so this delegate must stay alive as
             // long as the joint does.
-            mNewtonBallCallback = new NewtonAPI.NewtonBallCallback(OnChangeHander);
+            mNewtonBallCallback = new NewtonAPI.NewtonBallCallback(OnChangeHandler);
             NewtonAPI.NewtonBallSetUserCallback(Handle, mNewtonBallCallback);           
         }
 
@@ -86,12 +86,12 @@ namespace Ngd4Xna
         }
 
 
-        private ChangeEvent actOnChangeEvent;
+        private ChangeEvent mOnChange;
 
         public event ChangeEvent OnChange
         {
-            add { actOnChangeEvent+= value; }
-            remove { actOnChangeEvent -= value; }
+            add { mOnChange+= value; }
+            remove { mOnChange -= value; }
         }
 
 
@@ -99,10 +99,10 @@ namespace Ngd4Xna
         /// Called from native code on every update with the step duration; subscribers get the
         /// joint itself, not the handle.
         /// </summary>
-        private void OnChangeHander(IntPtr handle, float timestep)
+        private void OnChangeHandler(IntPtr handle, float timestep)
         {
-            if (actOnChangeEvent != null)
-                actOnChangeEvent(this);
+            if (mOnChange != null)
+                mOnChange(this);
         }
     }
 }

@@ -97,7 +97,7 @@ namespace Ngd4Xna
             // native code still holds the callback pointer.
             mDestructorHandler = DestructorHandler;
 			NewtonAPI.NewtonBodySetDestructorCallback(handle, mDestructorHandler);
-			mForceAndTorqueHandler = ForceAndTorqueHander;
+			mForceAndTorqueHandler = ForceAndTorqueHandler;
 			mTransformHandler = TransformHandler;
 		}
 
@@ -116,7 +116,7 @@ namespace Ngd4Xna
 			
 			// Force/torque and transform handlers are only held here; the native callbacks are
 			// installed when the first subscriber attaches.
-			mForceAndTorqueHandler = ForceAndTorqueHander;
+			mForceAndTorqueHandler = ForceAndTorqueHandler;
 			mTransformHandler = TransformHandler;
 		}
 
@@ -558,7 +558,7 @@ namespace Ngd4Xna
 			cache.Remove(Handle);
 		}
 
-		private void ForceAndTorqueHander(
+		private void ForceAndTorqueHandler(
 			IntPtr	handle,
 			float timestep,
 			int	threadIndex)

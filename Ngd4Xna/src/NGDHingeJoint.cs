@@ -24,7 +24,7 @@ namespace Ngd4Xna
         {
             mPivotPoint = pivotPoint;
             mPinDir = pinDir;
-            mNewtonHingeCallback = new NewtonAPI.NewtonHingeCallback(OnChangeHander);
+            mNewtonHingeCallback = new NewtonAPI.NewtonHingeCallback(OnChangeHandler);
             NewtonAPI.NewtonHingeSetUserCallback(Handle, mNewtonHingeCallback);    
         }
 
@@ -72,22 +72,22 @@ namespace Ngd4Xna
         }
 
 
-        private ChangeEvent actOnChangeEvent;
+        private ChangeEvent mOnChange;
 
         public event ChangeEvent OnChange
         {
-            add { actOnChangeEvent += value; }
-            remove { actOnChangeEvent -= value; }
+            add { mOnChange += value; }
+            remove { mOnChange -= value; }
         }
 
         /// <summary>
         /// Returns 0 to the native side when no one has subscribed; with several subscribers only
         /// the last one's return value is used.
         /// </summary>
-        private uint OnChangeHander(IntPtr handle, ref NewtonAPI.NewtonHingeSliderUpdateDesc desc)
+        private uint OnChangeHandler(IntPtr handle, ref NewtonAPI.NewtonHingeSliderUpdateDesc desc)
         {
-            if (actOnChangeEvent != null)
-                return actOnChangeEvent(this);
+            if (mOnChange != null)
+                return mOnChange(this);
 
             return 0;
         }

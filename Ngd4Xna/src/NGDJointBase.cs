@@ -106,7 +106,7 @@ namespace Ngd4Xna
 			// The delegate is kept in a field because Newton holds only a native pointer to it.
 			// Without this reference the garbage collector could reclaim it while Newton still
 			// calls it.
-			mNewtonCorkscrewCallback = new NewtonAPI.NewtonCorkscrewCallback(OnChangeHander);
+			mNewtonCorkscrewCallback = new NewtonAPI.NewtonCorkscrewCallback(OnChangeHandler);
 			NewtonAPI.NewtonCorkscrewSetUserCallback(Handle, mNewtonCorkscrewCallback);
 		}
 
@@ -209,7 +209,7 @@ namespace Ngd4Xna
 		/// The update descriptor is not passed on; subscribers get only the joint. With no
 		/// subscriber, 0 is returned to Newton.
 		/// </summary>
-		private uint OnChangeHander( IntPtr handle, ref NewtonAPI.NewtonHingeSliderUpdateDesc desc )
+		private uint OnChangeHandler( IntPtr handle, ref NewtonAPI.NewtonHingeSliderUpdateDesc desc )
 		{
 			if ( OnChange != null )
 				return OnChange( this );

@@ -55,7 +55,7 @@ namespace Ngd4Xna
             Dispose(false);
         }
 
-        private float accumilatedGameTime = 0f;
+        private float accumulatedGameTime = 0f;
         private NewtonAPI.NewtonAllocMemory m_MemAlloc;
         private NewtonAPI.NewtonFreeMemory m_MemFree;
 
@@ -77,14 +77,14 @@ namespace Ngd4Xna
             Single timestep = 1.0f / (float)targetFPS;
             Single time = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            accumilatedGameTime += time;
+            accumulatedGameTime += time;
 
             // A banked whole step runs now. With targetFPS 0 the step is infinite and no step ever
             // runs.
-            while (accumilatedGameTime >= timestep)
+            while (accumulatedGameTime >= timestep)
             {
                 NewtonAPI.NewtonUpdate(Handle, timestep);
-                accumilatedGameTime -= timestep;
+                accumulatedGameTime -= timestep;
             }
         }
 

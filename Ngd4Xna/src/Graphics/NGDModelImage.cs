@@ -40,17 +40,17 @@ namespace Ngd4Xna.Graphics
 				return;
 			}
 
-			VertexPositionNormalTexture[] vectices = new VertexPositionNormalTexture[mesh.MeshParts[0].NumVertices];
+			VertexPositionNormalTexture[] vertices = new VertexPositionNormalTexture[mesh.MeshParts[0].NumVertices];
 			// The data is read from the start of the buffer, and the array is sized by part 0's
 			// vertex count.
-			mesh.MeshParts[0].VertexBuffer.GetData<VertexPositionNormalTexture>(vectices);
-			normals = new VertexPositionColor[2 * vectices.Length];
-			for ( int i = 0; i < vectices.Length; i ++ )
+			mesh.MeshParts[0].VertexBuffer.GetData<VertexPositionNormalTexture>(vertices);
+			normals = new VertexPositionColor[2 * vertices.Length];
+			for ( int i = 0; i < vertices.Length; i ++ )
 			{
-				normals[2 * i] = new VertexPositionColor( vectices[i].Position, Color.White ) ;
+				normals[2 * i] = new VertexPositionColor( vertices[i].Position, Color.White ) ;
 				// Translating the normal by the position gives position + normal, so each line
 				// runs from the vertex along its normal.
-				normals[2 * i + 1] = new VertexPositionColor(Vector3.Transform(vectices[i].Normal, Matrix.CreateTranslation( vectices[i].Position ) ), Color.White );
+				normals[2 * i + 1] = new VertexPositionColor(Vector3.Transform(vertices[i].Normal, Matrix.CreateTranslation( vertices[i].Position ) ), Color.White );
 			}			
 		}
 
