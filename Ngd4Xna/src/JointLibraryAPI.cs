@@ -14,7 +14,7 @@ namespace Ngd4Xna
          * CustomJoint6DOF
          */
         [DllImport("JointLibrary.dll")]
-        internal static extern IntPtr CreateCustomJoint6DOF(ref Matrix pinsAndPivoChildFrame, ref Matrix pinsAndPivoParentFrame, IntPtr child, IntPtr parent);
+        internal static extern IntPtr CreateCustomJoint6DOF(ref Matrix pinsAndPivotChildFrame, ref Matrix pinsAndPivotParentFrame, IntPtr child, IntPtr parent);
 
         [DllImport("JointLibrary.dll")]
         internal static extern void CustomJoint6DOF_SetLinearLimits(IntPtr customJoint6DOF, ref Vector3 minLinearLimits, ref Vector3 maxLinearLimits);
@@ -45,7 +45,7 @@ namespace Ngd4Xna
         /// its pointer.
         /// </summary>
         [DllImport("JointLibrary.dll")]
-        internal static extern void CustomPlayerControllerSetPushActorCallback(IntPtr playerController, PlayerCanPuchThisBodyCalback callback);
+        internal static extern void CustomPlayerControllerSetPushActorCallback(IntPtr playerController, PlayerCanPushThisBodyCallback callback);
 
         [DllImport("JointLibrary.dll")]
         internal static extern void CustomPlayerControllerSetVelocity(IntPtr playerController, float forwardSpeed, float sideSpeed, float heading);
@@ -54,7 +54,7 @@ namespace Ngd4Xna
         /// The slope angle is in radians.
         /// </summary>
         [DllImport("JointLibrary.dll")]
-        internal static extern void CustomPlayerControllerSetMaxSlope(IntPtr playerController, float maxSlopeAngleIndRadian);
+        internal static extern void CustomPlayerControllerSetMaxSlope(IntPtr playerController, float maxSlopeAngleInRadian);
 
         [DllImport("JointLibrary.dll")]
         internal static extern float CustomPlayerControllerGetMaxSlope(IntPtr playerController);
@@ -79,7 +79,7 @@ namespace Ngd4Xna
         [DllImport("JointLibrary.dll")]
         internal static extern int CustomMultiBodyVehicleAddTire(IntPtr car, IntPtr userData,ref Vector3 localPosition, float mass, float radius, float width, float suspensionLength, float springConst, float springDamper);
         [DllImport("JointLibrary.dll")]
-        internal static extern int CustomMultiBodyVehicleAddSlipDifferencial(IntPtr car, int leftTireIndex, int rightToreIndex, float maxFriction);
+        internal static extern int CustomMultiBodyVehicleAddSlipDifferencial(IntPtr car, int leftTireIndex, int rightTireIndex, float maxFriction);
         [DllImport("JointLibrary.dll")]
         internal static extern int CustomMultiBodyVehicleGetTiresCount(IntPtr car);
         [DllImport("JointLibrary.dll")]
@@ -102,6 +102,6 @@ namespace Ngd4Xna
         /// <summary>
         /// The int return serves as a bool toward native code.
         /// </summary>
-        public delegate int PlayerCanPuchThisBodyCalback(IntPtr me, IntPtr hitBody);
+        public delegate int PlayerCanPushThisBodyCallback(IntPtr me, IntPtr hitBody);
     }
 }

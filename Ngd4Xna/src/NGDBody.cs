@@ -156,9 +156,9 @@ namespace Ngd4Xna
 		
 		public void AddTorque(Vector3 force) { NewtonAPI.NewtonBodyAddTorque(Handle, ref force); }
 		
-		public void CalculateInverseDynamicsForce(float timestep, Vector3 disiredVeloc, ref Vector3 forceOut)
+		public void CalculateInverseDynamicsForce(float timestep, Vector3 desiredVeloc, ref Vector3 forceOut)
 		{
-			NewtonAPI.NewtonBodyCalculateInverseDynamicsForce(Handle, timestep, ref disiredVeloc, ref forceOut);
+			NewtonAPI.NewtonBodyCalculateInverseDynamicsForce(Handle, timestep, ref desiredVeloc, ref forceOut);
 		}
 		public void AddImpulse(Vector3 pointDeltaVeloc, Vector3 pointPosit) { NewtonAPI.NewtonBodyAddImpulse(Handle, ref pointDeltaVeloc, ref pointPosit); }
 		

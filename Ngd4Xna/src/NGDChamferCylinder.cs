@@ -8,11 +8,11 @@ namespace Ngd4Xna
         float mRadius = 0f;
         float mLength = 0f;
 
-        internal NGDChamferCylinder(NGDWorld world, IntPtr Handle)
-            : base(world, Handle)
+        internal NGDChamferCylinder(NGDWorld world, IntPtr handle)
+            : base(world, handle)
         {
             NewtonAPI.NewtonCollisionInfoRecord i = new NewtonAPI.NewtonCollisionInfoRecord();
-            NGDCollisionBase.GetInfo(Handle, ref i);
+            NGDCollisionBase.GetInfo(handle, ref i);
 
             // The radius and length are copied only when the handle is a chamfer cylinder; any
             // other shape leaves both at zero.

@@ -10,7 +10,7 @@ namespace Ngd4Xna
         /// <summary>
         /// The returned uint is passed back to the native hinge callback.
         /// </summary>
-        public delegate uint ChangeEvent(NGDHingeJoint HingeJoint);
+        public delegate uint ChangeEvent(NGDHingeJoint hingeJoint);
 
         private Vector3 mPivotPoint;
         private Vector3 mPinDir;

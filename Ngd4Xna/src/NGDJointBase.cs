@@ -64,7 +64,7 @@ namespace Ngd4Xna
 		/// <summary>
 		/// delegate for call back functions
 		/// </summary>
-		public delegate uint ChangeEvent( NGDCorkscrewJoint CorkscrewJoint );
+		public delegate uint ChangeEvent( NGDCorkscrewJoint corkscrewJoint );
 
 		/// <summary>
 		/// Constructor

@@ -206,7 +206,7 @@ namespace Ngd4Xna
 
         public delegate bool RayCastPrefilterEvent(NGDBody body, NGDCollisionBase collision, object userData);
 
-        public delegate float RayCastFilterEvent(NGDBody body, Vector3 hitNormal, int collisionID, float interectParam, object userData);
+        public delegate float RayCastFilterEvent(NGDBody body, Vector3 hitNormal, int collisionID, float intersectParam, object userData);
 
         NGDWorld.RayCastPrefilterEvent m_WorldRayPrefilter;
         NGDWorld.RayCastFilterEvent m_WorldRayFilter;
@@ -244,9 +244,9 @@ namespace Ngd4Xna
             return NGDUtilities.BoolToUInt(
                 m_WorldRayPrefilter(NGDBody.InstanceOf(newtonBody), NGDCollisionBase.InstanceOf(newtonCollision), RayCastUserData));
         }
-        float RayFilterHandler(IntPtr newtonBody, ref Vector3 hitNormal, int collisionID, IntPtr userData, float intersetParam)
+        float RayFilterHandler(IntPtr newtonBody, ref Vector3 hitNormal, int collisionID, IntPtr userData, float intersectParam)
         {
-            return m_WorldRayFilter(NGDBody.InstanceOf(newtonBody), hitNormal, collisionID, intersetParam, RayCastUserData);
+            return m_WorldRayFilter(NGDBody.InstanceOf(newtonBody), hitNormal, collisionID, intersectParam, RayCastUserData);
         }
 
         public struct ConvexCastReturnInfo

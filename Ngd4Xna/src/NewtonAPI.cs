@@ -270,7 +270,7 @@ namespace Ngd4Xna
         public static extern void NewtonMaterialGetContactPositionAndNormal(IntPtr material, ref Vector3 position, ref Vector3 normal);
 
         [DllImport("Newton.dll")]
-        public static extern void NewtonMaterialGetContactTangentDirections(IntPtr material, ref Vector3 direction0, ref Vector3 direction);
+        public static extern void NewtonMaterialGetContactTangentDirections(IntPtr material, ref Vector3 direction0, ref Vector3 direction1);
 
         [DllImport("Newton.dll")]
         public static extern float NewtonMaterialGetContactTangentSpeed(IntPtr material, int index);
@@ -321,7 +321,7 @@ namespace Ngd4Xna
         /// The offset array carries the same 16-float rule as the sphere overload.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern IntPtr NewtonCreateBox(IntPtr newtonWorld, float sizex, float sizeY, float sizeZ, [MarshalAs(UnmanagedType.LPArray, SizeConst = 16)] float[] offsetMatrix);
+        public static extern IntPtr NewtonCreateBox(IntPtr newtonWorld, float sizeX, float sizeY, float sizeZ, [MarshalAs(UnmanagedType.LPArray, SizeConst = 16)] float[] offsetMatrix);
 
         [DllImport("Newton.dll", EntryPoint = "NewtonCreateBox")]
         public static extern IntPtr NewtonCreateBox2(IntPtr newtonWorld, float sizeX, float sizeY, float sizeZ, ref Matrix offsetMatrix);
@@ -410,7 +410,7 @@ namespace Ngd4Xna
         public static extern IntPtr NewtonCreateCompoundCollision(IntPtr newtonWorld, int count, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] collisionPrimitiveArray);
 
         [DllImport("Newton.dll")]
-        public static extern IntPtr NewtonCreateCompoundCollisionFromMesh(IntPtr newtonWorld, IntPtr mesh, float concavity, int maxShapeCoun);
+        public static extern IntPtr NewtonCreateCompoundCollisionFromMesh(IntPtr newtonWorld, IntPtr mesh, float concavity, int maxShapeCount);
 
         [DllImport("Newton.dll")]
         public static extern IntPtr NewtonCreateUserMeshCollision(IntPtr newtonWorld, ref Vector3 minBox, ref Vector3 maxBox, IntPtr userData, NewtonUserMeshCollisionCollideCallback collideCallback, NewtonUserMeshCollisionRayHitCallback rayHitCallback, NewtonUserMeshCollisionDestroyCallback destroyCallback, NewtonUserMeshCollisionGetCollisionInfo getInfoCallback, NewtonUserMeshCollisionGetFacesInAABB facesInAABBCallback);
@@ -422,13 +422,13 @@ namespace Ngd4Xna
         public static extern IntPtr NewtonSceneCollisionCreateProxy(IntPtr scene, IntPtr collision);
 
         [DllImport("Newton.dll")]
-        public static extern void NewtonSceneCollisionDestroyProxy(IntPtr scene, IntPtr Proxy);
+        public static extern void NewtonSceneCollisionDestroyProxy(IntPtr scene, IntPtr proxy);
 
         [DllImport("Newton.dll")]
-        public static extern void NewtonSceneProxySetMatrix(IntPtr Proxy, ref Matrix matrix);
+        public static extern void NewtonSceneProxySetMatrix(IntPtr proxy, ref Matrix matrix);
 
         [DllImport("Newton.dll")]
-        public static extern void NewtonSceneProxyGetMatrix(IntPtr Proxy, ref Matrix matrix);
+        public static extern void NewtonSceneProxyGetMatrix(IntPtr proxy, ref Matrix matrix);
 
         [DllImport("Newton.dll")]
         public static extern IntPtr NewtonCreateCollisionFromSerialization(IntPtr newtonWorld, NewtonDeserialize deserializeFunction, IntPtr serializeHandle);
@@ -446,7 +446,7 @@ namespace Ngd4Xna
         /// entries.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern IntPtr NewtonCreateHeightFieldCollision(IntPtr newtonWorld, int width, int height, int gridsDiagonals, ref short elevationMap, [MarshalAs(UnmanagedType.LPStr)] string atributeMap, float horizontalScale, float verticalScale);
+        public static extern IntPtr NewtonCreateHeightFieldCollision(IntPtr newtonWorld, int width, int height, int gridsDiagonals, ref short elevationMap, [MarshalAs(UnmanagedType.LPStr)] string attributeMap, float horizontalScale, float verticalScale);
 
         [DllImport("Newton.dll")]
         public static extern IntPtr NewtonCreateTreeCollision(IntPtr newtonWorld);
@@ -526,17 +526,17 @@ namespace Ngd4Xna
         public static extern void NewtonCollisionCalculateAABB(IntPtr collision, ref Matrix matrix, out Vector3 p0, out Vector3 p1);
 
         [DllImport("Newton.dll")]
-        public static extern void NewtonCollisionForEachPolygonDo(IntPtr collision, ref Matrix matrix, NewtonCollisionIterator callback, IntPtr useData);
+        public static extern void NewtonCollisionForEachPolygonDo(IntPtr collision, ref Matrix matrix, NewtonCollisionIterator callback, IntPtr userData);
 
         /// <summary>
         /// Both Euler helpers work in place: one reads the matrix and writes the angles, the other
         /// reads the angles and writes the matrix.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern void NewtonGetEulerAngle(ref Matrix matrix, ref Vector3 eulersAngles);
+        public static extern void NewtonGetEulerAngle(ref Matrix matrix, ref Vector3 eulerAngles);
 
         [DllImport("Newton.dll")]
-        public static extern void NewtonSetEulerAngle(ref Vector3 eulersAngles, ref Matrix matrix);
+        public static extern void NewtonSetEulerAngle(ref Vector3 eulerAngles, ref Matrix matrix);
 
         [DllImport("Newton.dll")]
         public static extern float NewtonCalculateSpringDamperAcceleration(float dt, float ks, float x, float kd, float s);
@@ -560,7 +560,7 @@ namespace Ngd4Xna
 
         [DllImport("Newton.dll")]
         [SuppressUnmanagedCodeSecurity]
-        public static extern void NewtonBodyCalculateInverseDynamicsForce(IntPtr body, float timestep, ref Vector3 disiredVeloc, ref Vector3 forceOut);
+        public static extern void NewtonBodyCalculateInverseDynamicsForce(IntPtr body, float timestep, ref Vector3 desiredVeloc, ref Vector3 forceOut);
 
         [DllImport("Newton.dll")]
         [SuppressUnmanagedCodeSecurity]
@@ -1040,14 +1040,14 @@ namespace Ngd4Xna
         /// bytes for Vector3 and 8 bytes for Vector2.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern unsafe void NewtonMeshGetVertexStreams(IntPtr mesh, int vetexStrideInByte, Vector3* vertex, int normalStrideInByte, Vector3* normal, int uvStrideInByte, Vector2* uv);
+        public static extern unsafe void NewtonMeshGetVertexStreams(IntPtr mesh, int vertexStrideInByte, Vector3* vertex, int normalStrideInByte, Vector3* normal, int uvStrideInByte, Vector2* uv);
 
         /// <summary>
         /// The index buffers receive one entry per face corner, and the out counts report how many
         /// distinct entries were written into each stream.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern unsafe void NewtonMeshGetIndirectVertexStreams(IntPtr mesh, int vetexStrideInByte, Vector3* vertex, int* vertexIndices, out int vertexCount, int normalStrideInByte, Vector3* normal, int* normalIndices, out int normalCount, int uvStrideInByte, Vector2* uv, int* uvIndices, out int uvCount);
+        public static extern unsafe void NewtonMeshGetIndirectVertexStreams(IntPtr mesh, int vertexStrideInByte, Vector3* vertex, int* vertexIndices, out int vertexCount, int normalStrideInByte, Vector3* normal, int* normalIndices, out int normalCount, int uvStrideInByte, Vector2* uv, int* uvIndices, out int uvCount);
 
         /// <summary>
         /// Materials are walked with a handle. FirstMaterial gives the first one and NextMaterial
@@ -1191,7 +1191,7 @@ namespace Ngd4Xna
         public delegate void NewtonCollisionIterator(IntPtr userData, int vertexCount, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] Vector3[] faceArray, int faceId);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void NewtonCollisionTreeRayCastCallback(float interseption, ref Vector3 normal, int faceId, IntPtr usedData);
+        public delegate void NewtonCollisionTreeRayCastCallback(float intersection, ref Vector3 normal, int faceId, IntPtr userData);
 
         /// <summary>
         /// The count sits before the pointer to the child handles. The pointer refers to engine
@@ -1364,7 +1364,7 @@ namespace Ngd4Xna
         /// reads elements as packed 12-byte Vector3 values.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void NewtonTreeCollisionCallback(IntPtr bodyWithTreeCollision, IntPtr body, int faceID, int vertexCount, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] Vector3[] vertex, int vertexstrideInBytes);
+        public delegate void NewtonTreeCollisionCallback(IntPtr bodyWithTreeCollision, IntPtr body, int faceID, int vertexCount, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] Vector3[] vertex, int vertexStrideInBytes);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate uint NewtonUniversalCallback(IntPtr universal, ref NewtonHingeSliderUpdateDesc desc);
@@ -1455,7 +1455,7 @@ namespace Ngd4Xna
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate float NewtonWorldRayFilterCallback(IntPtr newtonBody, ref Vector3 hitNormal, int collisionID, IntPtr userData, float intersetParam);
+        public delegate float NewtonWorldRayFilterCallback(IntPtr newtonBody, ref Vector3 hitNormal, int collisionID, IntPtr userData, float intersectParam);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate uint NewtonWorldRayPrefilterCallback(IntPtr newtonBody, IntPtr newtonCollision, IntPtr userData);
