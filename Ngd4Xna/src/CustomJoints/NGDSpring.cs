@@ -47,9 +47,9 @@ namespace Ngd4Xna.CustomJoints
                 // If the attach points coincide there is no direction to push along, so the force
                 // stays zero rather than the NaN that Normalize would give.
                 if (dir != Vector3.Zero) dir.Normalize();
-                Vector3 forceAtTop = dir * Coeficient * stretch;
+                Vector3 force = dir * Coeficient * stretch;
 
-                body.AddForceAtGlobalPoint(forceAtTop, ChildAttachPointGlobal);
+                body.AddForceAtGlobalPoint(force, ChildAttachPointGlobal);
             }else if (body == ParentBody)
             {
                 // The opposite direction gives an equal and opposite force on the parent.
@@ -59,8 +59,8 @@ namespace Ngd4Xna.CustomJoints
                 float stretch = RestLength - dir.Length();
                 if (dir != Vector3.Zero) dir.Normalize();
 
-                Vector3 forceAtTop = dir * Coeficient * stretch;
-                body.AddForceAtGlobalPoint(forceAtTop, ParentAttachPointGlobal);
+                Vector3 force = dir * Coeficient * stretch;
+                body.AddForceAtGlobalPoint(force, ParentAttachPointGlobal);
             }
 
         }

@@ -73,23 +73,23 @@ namespace Ngd4Xna.Graphics
             float deltaTheta = MathHelper.TwoPi / uIntervals;
             float deltaPhi = MathHelper.TwoPi / vIntervals;
 
-            float outerRadius = this.Width / 2;
+            float tubeRadius = this.Width / 2;
             // Radius is the outer edge, so the tube centre sits Width/2 inside it. For example,
             // Radius 1 and Width 0.4 give a tube of radius 0.2 centred at 0.8.
-            float innerRadius = this.Radius - outerRadius;
+            float ringRadius = this.Radius - tubeRadius;
             float theta = 0f;
             for (int i = 0; i < uIntervals; i++)
             {
                 // Centre of the tube circle at this angle; normals point away from it.
-                Vector3 ring = new Vector3(0, innerRadius * (float)Math.Sin(theta), innerRadius * (float)Math.Cos(theta));
+                Vector3 ring = new Vector3(0, ringRadius * (float)Math.Sin(theta), ringRadius * (float)Math.Cos(theta));
 
                 float phi = 0f;
                 for (int j = 0; j < vIntervals; j++)
                 {
 
-                    float x = outerRadius * (float)Math.Sin(phi);
-                    float y = (innerRadius + outerRadius * (float)Math.Cos(phi)) * (float)Math.Sin(theta);
-                    float z = (innerRadius + outerRadius * (float)Math.Cos(phi)) * (float)Math.Cos(theta);
+                    float x = tubeRadius * (float)Math.Sin(phi);
+                    float y = (ringRadius + tubeRadius * (float)Math.Cos(phi)) * (float)Math.Sin(theta);
+                    float z = (ringRadius + tubeRadius * (float)Math.Cos(phi)) * (float)Math.Cos(theta);
 
                     Vector3 vert = new Vector3(x, y, z);
                     Vector3 normal = (vert - ring);

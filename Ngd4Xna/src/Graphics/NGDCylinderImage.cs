@@ -105,9 +105,9 @@ namespace Ngd4Xna.Graphics
 
             // Both steps divide by Sides, so Sides must be at least 1; with 10 sides each step is
             // 36 degrees of angle and 0.1 of texture width.
-            float vstep = MathHelper.TwoPi / Sides;
+            float angleStep = MathHelper.TwoPi / Sides;
             float ustep = 1f / Sides;
-            float u = 0f;
+            float angle = 0f;
 
             // Each cap holds Sides rim vertices followed by one centre vertex at index Sides, so
             // the centre can be used as a fan hub.
@@ -116,19 +116,19 @@ namespace Ngd4Xna.Graphics
 
             for (int i = 0; i < Sides; i++)
             {
-                float height = Length / 2;
-                float heightY = Radius * (float)Math.Cos(u);
-                float heightZ = Radius * (float)Math.Sin(u);
+                float halfLength = Length / 2;
+                float heightY = Radius * (float)Math.Cos(angle);
+                float heightZ = Radius * (float)Math.Sin(angle);
 
                 // Cap UVs map the unit circle into the 0..1 square; for example angle 0 gives (1,
                 // 0.5).
-                x = 0.5f * (float)Math.Cos(u) + 0.5f;
-                y = 0.5f * (float)Math.Sin(u) + 0.5f;
+                x = 0.5f * (float)Math.Cos(angle) + 0.5f;
+                y = 0.5f * (float)Math.Sin(angle) + 0.5f;
 
-                leftCapVertices[i] = new VertexPositionNormalTexture(new Vector3(-height, heightY, heightZ), Vector3.Left, new Vector2(x, y));
-                rightCapVertices[i] = new VertexPositionNormalTexture(new Vector3(height, heightY, heightZ), Vector3.Right, new Vector2(x, y));
+                leftCapVertices[i] = new VertexPositionNormalTexture(new Vector3(-halfLength, heightY, heightZ), Vector3.Left, new Vector2(x, y));
+                rightCapVertices[i] = new VertexPositionNormalTexture(new Vector3(halfLength, heightY, heightZ), Vector3.Right, new Vector2(x, y));
 
-                u += vstep;
+                angle += angleStep;
             }
 
             leftCapVertices[Sides] = new VertexPositionNormalTexture(new Vector3(-Length / 2, 0, 0), Vector3.Left, new Vector2(0.5f, 0.5f));
@@ -153,7 +153,7 @@ namespace Ngd4Xna.Graphics
             }
 
             // Body
-            u = 0;
+            angle = 0;
             x = 0;
 
             List<VertexPositionNormalTexture> vertsList = new List<VertexPositionNormalTexture>();
@@ -161,9 +161,9 @@ namespace Ngd4Xna.Graphics
             // One pair more than the sides: the last pair, at a full turn, closes the seam with U 1.
             for (int i = 0; i <= Sides; i++)
             {
-                float height = Length / 2;
-                float heightY = Radius * (float)Math.Cos(u);
-                float heightZ = Radius * (float)Math.Sin(u);
+                float halfLength = Length / 2;
+                float heightY = Radius * (float)Math.Cos(angle);
+                float heightZ = Radius * (float)Math.Sin(angle);
 
                 Vector3 n = new Vector3(0, heightY, heightZ);
                 n.Normalize();
@@ -171,10 +171,10 @@ namespace Ngd4Xna.Graphics
                 // The side vertices alternate between the left end (even index) and the right end
                 // (odd index) at each angle. The UVs set here are placeholders that CalcUV
                 // replaces.
-                vertsList.Add(new VertexPositionNormalTexture(new Vector3(-height, heightY, heightZ), n, new Vector2(0, 0)));
-                vertsList.Add(new VertexPositionNormalTexture(new Vector3(height, heightY, heightZ), n, new Vector2(0, 1)));
+                vertsList.Add(new VertexPositionNormalTexture(new Vector3(-halfLength, heightY, heightZ), n, new Vector2(0, 0)));
+                vertsList.Add(new VertexPositionNormalTexture(new Vector3(halfLength, heightY, heightZ), n, new Vector2(0, 1)));
 
-                u += vstep;
+                angle += angleStep;
                 x += ustep;
             }
 
@@ -227,22 +227,21 @@ namespace Ngd4Xna.Graphics
         //=================================================================================
         private void CalcUV(ref VertexPositionNormalTexture[] vertices)
         {
-            // The names are swapped: minVertex collects the maximum position and maxVertex the
-            // minimum. Later lines rely on this, so read loX as the lowest X and upX as the
-            // highest X.
-            Vector3 minVertex = new Vector3(Single.MinValue, Single.MinValue, Single.MinValue);
-            Vector3 maxVertex = new Vector3(Single.MaxValue, Single.MaxValue, Single.MaxValue);
+            // maxVertex starts at the lowest value and collects the maximum position, minVertex
+            // the other way round.
+            Vector3 maxVertex = new Vector3(Single.MinValue, Single.MinValue, Single.MinValue);
+            Vector3 minVertex = new Vector3(Single.MaxValue, Single.MaxValue, Single.MaxValue);
             
             for (int i = 0; i < vertices.Length; i++)
             {
-                Vector3.Max(ref vertices[i].Position, ref minVertex, out minVertex);
-                Vector3.Min(ref vertices[i].Position, ref maxVertex, out maxVertex);
+                Vector3.Max(ref vertices[i].Position, ref maxVertex, out maxVertex);
+                Vector3.Min(ref vertices[i].Position, ref minVertex, out minVertex);
             }
             
             // Lo and Upper Bounds along AXIS of Cylinder
 
-            float loX = maxVertex.X;
-            float upX = minVertex.X;
+            float loX = minVertex.X;
+            float upX = maxVertex.X;
             float rangeX = upX - loX;            
 
             for (int i = 0; i < vertices.Length; i++)

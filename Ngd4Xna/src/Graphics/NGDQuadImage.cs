@@ -33,14 +33,14 @@ namespace Ngd4Xna.Graphics
 		/// </summary>
 		protected void InitVertices()
 		{
-			float width = (Width / 2.0f);
-            float depth = (Depth / 2.0f);
+			float halfWidth = (Width / 2.0f);
+            float halfDepth = (Depth / 2.0f);
 
 			vertices = new VertexPositionNormalTexture[4];
-			vertices[0] = new VertexPositionNormalTexture(new Vector3(-width, 0, -depth), Vector3.Up, Vector2.Zero );
-			vertices[1] = new VertexPositionNormalTexture(new Vector3(width, 0, -depth), Vector3.Up, Vector2.Zero);
-			vertices[2] = new VertexPositionNormalTexture(new Vector3(width, 0, depth), Vector3.Up, Vector2.Zero);
-			vertices[3] = new VertexPositionNormalTexture(new Vector3(-width, 0, depth), Vector3.Up, Vector2.Zero);
+			vertices[0] = new VertexPositionNormalTexture(new Vector3(-halfWidth, 0, -halfDepth), Vector3.Up, Vector2.Zero );
+			vertices[1] = new VertexPositionNormalTexture(new Vector3(halfWidth, 0, -halfDepth), Vector3.Up, Vector2.Zero);
+			vertices[2] = new VertexPositionNormalTexture(new Vector3(halfWidth, 0, halfDepth), Vector3.Up, Vector2.Zero);
+			vertices[3] = new VertexPositionNormalTexture(new Vector3(-halfWidth, 0, halfDepth), Vector3.Up, Vector2.Zero);
 
 			// Two triangles, 0-1-2 and 0-2-3, share the diagonal from 0 to 2 to cover the four
 			// corners.
