@@ -181,10 +181,10 @@ namespace Ngd4Xna
 				fluidAngularViscosity, 
 				ref gravityVector, 
 				BuoyancyPlaneHandler, 
-				(IntPtr) 0);
+				IntPtr.Zero);
 		}
 
-		public unsafe void GetMassMatrix(
+		public void GetMassMatrix(
 			out float mass, 
 			out float Ixx, 
 			out float Iyy, 
@@ -193,14 +193,14 @@ namespace Ngd4Xna
 			NewtonAPI.NewtonBodyGetMassMatrix(Handle, out mass, out Ixx, out Iyy, out Izz);
 		}
 
-		public unsafe void GetMassMatrix( 
+		public void GetMassMatrix( 
 			out float mass, 
 			out Vector3 inertia)
 		{
 			NewtonAPI.NewtonBodyGetMassMatrix(Handle, out mass, out inertia.X, out inertia.Y, out inertia.Z);
 		}
 		
-		public unsafe void SetMassMatrix(
+		public void SetMassMatrix(
 			float mass,
 			float Ixx,
 			float Iyy,
@@ -210,14 +210,14 @@ namespace Ngd4Xna
 			NewtonAPI.NewtonBodySetMassMatrix(Handle, mass, Ixx, Iyy, Izz);
 		}
 
-		public unsafe void SetMassMatrix(
+		public void SetMassMatrix(
 			float mass,
 			Vector3 inertia)
 		{
 			SetMassMatrix(mass, inertia.X, inertia.Y, inertia.Z);
 		}
 		
-		public unsafe void GetInvMass( 
+		public void GetInvMass( 
 			out float mass, 
 			out float Ixx, 
 			out float Iyy, 
@@ -226,7 +226,7 @@ namespace Ngd4Xna
 			NewtonAPI.NewtonBodyGetInvMass(Handle, out mass, out Ixx, out Iyy, out Izz);
 		}
 		
-		public unsafe void GetInvMass(
+		public void GetInvMass(
 			ref float mass,
 			ref Vector3 inertia)
 		{
@@ -260,15 +260,13 @@ namespace Ngd4Xna
             IntPtr contactHandle = NewtonAPI.NewtonBodyGetFirstContactJoint(Handle);
             // A new wrapper is made on every call, even when the native handle is zero at the end
             // of the list.
-            NGDContactJoint cjoint = new NGDContactJoint(contactHandle);
-            return cjoint;
+            return new NGDContactJoint(contactHandle);
         }
 
         public NGDContactJoint NextContactJoint(NGDContactJoint contactJoint)
         {
             IntPtr contactHandle = NewtonAPI.NewtonBodyGetNextContactJoint(Handle, contactJoint.Handle);
-            NGDContactJoint cjoint = new NGDContactJoint(contactHandle);
-            return cjoint;
+            return new NGDContactJoint(contactHandle);
         }
 
 		#endregion
@@ -280,8 +278,7 @@ namespace Ngd4Xna
 			get
 			{
 				IntPtr world = NewtonAPI.NewtonBodyGetWorld(Handle);
-				NGDWorld w = NGDWorld.InstanceOf(world);
-				return w;
+				return NGDWorld.InstanceOf(world);
 			}
 		}
 

@@ -124,10 +124,8 @@ namespace Ngd4Xna
 			{
 				int temp2 = index[index2 + 1];
 				int temp1 = index[index2];
-				int temp3 = index[index2 + 2];
 				index[index2] = temp2;
 				index[index2 + 1] = temp1;
-				index[index2 + 2] = temp3;
 			}
 		}
 
@@ -151,10 +149,8 @@ namespace Ngd4Xna
 			{
 				short temp2 = index[indexNumber + 1];
 				short temp1 = index[indexNumber];
-				short temp3 = index[indexNumber + 2];
 				index[indexNumber] = temp2;
 				index[indexNumber + 1] = temp1;
-				index[indexNumber + 2] = temp3;
 			}
 		}
 

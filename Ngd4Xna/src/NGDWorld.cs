@@ -74,7 +74,7 @@ namespace Ngd4Xna
         /// </summary>
         public void Update(GameTime gameTime, int targetFPS)
         {
-            Single timestep = 1.0f / (float)targetFPS;
+            Single timestep = 1.0f / targetFPS;
             Single time = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             accumulatedGameTime += time;
@@ -140,8 +140,7 @@ namespace Ngd4Xna
 
         public UInt32 ReadPerformanceTicks(UInt32 thread, UInt32 performanceEntry)
         {
-            UInt32 hticks = NewtonAPI.NewtonReadPerformanceTicks(Handle, thread, performanceEntry);
-            return hticks;
+            return NewtonAPI.NewtonReadPerformanceTicks(Handle, thread, performanceEntry);
         }
 
         public NGDBody GetFirstBody()
@@ -235,7 +234,7 @@ namespace Ngd4Xna
             else
                 f1Handler = null;
             // intern cast
-            NewtonAPI.NewtonWorldRayCast(Handle, ref p0, ref p1, f1Handler, System.IntPtr.Zero, p1Handler);
+            NewtonAPI.NewtonWorldRayCast(Handle, ref p0, ref p1, f1Handler, IntPtr.Zero, p1Handler);
         }
 
         uint RayPrefilterHandler(IntPtr newtonBody, IntPtr newtonCollision, IntPtr userData)
@@ -280,7 +279,7 @@ namespace Ngd4Xna
 
             // intern cast
             int hitCount = NewtonAPI.NewtonWorldConvexCast(Handle, ref matrix, ref target, collision.Handle,
-                ref hitParam, System.IntPtr.Zero, p1Handler, ci, ci.Length);
+                ref hitParam, IntPtr.Zero, p1Handler, ci, ci.Length);
             //fill info structure
             for (int i = 0; i < hitCount; i++)
             {

@@ -230,10 +230,10 @@ namespace Ngd4Xna.Graphics
             {
                 // The power works out to 0.21794872 * 256, which is about 55.8.
                 return new
-                NGDColor(new Vector3((0.329412f), (0.223529f), (0.027451f)),
-                       new Vector3((0.780392f), (0.568627f), (0.113725f)),
-                       new Vector3((0.992157f), (0.941176f), (0.807843f)),
-                       (0.21794872f) * glossPowerFactor, 1f, "Brass");
+                NGDColor(new Vector3(0.329412f, 0.223529f, 0.027451f),
+                       new Vector3(0.780392f, 0.568627f, 0.113725f),
+                       new Vector3(0.992157f, 0.941176f, 0.807843f),
+                       0.21794872f * glossPowerFactor, 1f, "Brass");
             }
         }
 
@@ -242,10 +242,10 @@ namespace Ngd4Xna.Graphics
             get
             {
                 return new
-                NGDColor(new Vector3((0.2125f), (0.1275f), (0.054f)),
-                       new Vector3((0.714f), (0.4284f), (0.18144f)),
-                       new Vector3((0.393548f), (0.271906f), (0.166721f)),
-                       (0.2f) * glossPowerFactor, 1f, "Bronze");
+                NGDColor(new Vector3(0.2125f, 0.1275f, 0.054f),
+                       new Vector3(0.714f, 0.4284f, 0.18144f),
+                       new Vector3(0.393548f, 0.271906f, 0.166721f),
+                       0.2f * glossPowerFactor, 1f, "Bronze");
             }
         }
 
@@ -254,10 +254,10 @@ namespace Ngd4Xna.Graphics
             get
             {
                 return new
-                NGDColor(new Vector3((0.25f), (0.25f), (0.25f)),
-                       new Vector3((0.4f), (0.4f), (0.4f)),
-                       new Vector3((0.774597f), (0.774597f), (0.774597f)),
-                       (0.6f) * glossPowerFactor, 1f, "Chrome");
+                NGDColor(new Vector3(0.25f, 0.25f, 0.25f),
+                       new Vector3(0.4f, 0.4f, 0.4f),
+                       new Vector3(0.774597f, 0.774597f, 0.774597f),
+                       0.6f * glossPowerFactor, 1f, "Chrome");
             }
         }
 
@@ -266,10 +266,10 @@ namespace Ngd4Xna.Graphics
             get
             {
                 return new
-                NGDColor(new Vector3((0.19125f), (0.0735f), (0.0225f)),
-                       new Vector3((0.7038f), (0.27048f), (0.0828f)),
-                       new Vector3((0.256777f), (0.137622f), (0.086014f)),
-                       (0.1f) * glossPowerFactor, 1f, "Copper");
+                NGDColor(new Vector3(0.19125f, 0.0735f, 0.0225f),
+                       new Vector3(0.7038f, 0.27048f, 0.0828f),
+                       new Vector3(0.256777f, 0.137622f, 0.086014f),
+                       0.1f * glossPowerFactor, 1f, "Copper");
             }
         }
 
@@ -278,10 +278,10 @@ namespace Ngd4Xna.Graphics
             get
             {
                 return new
-                NGDColor(new Vector3((0.24725f), (0.1995f), (0.0745f)),
-                       new Vector3((0.75164f), (0.60648f), (0.22648f)),
-                       new Vector3((0.628281f), (0.555802f), (0.366065f)),
-                       (0.4f) * glossPowerFactor, 1f, "Gold");
+                NGDColor(new Vector3(0.24725f, 0.1995f, 0.0745f),
+                       new Vector3(0.75164f, 0.60648f, 0.22648f),
+                       new Vector3(0.628281f, 0.555802f, 0.366065f),
+                       0.4f * glossPowerFactor, 1f, "Gold");
             }
         }
         public static NGDColor Silver
@@ -289,10 +289,10 @@ namespace Ngd4Xna.Graphics
             get
             {
                 return new
-                NGDColor(new Vector3((0.19225f), (0.19225f), (0.19225f)),
-                       new Vector3((0.50754f), (0.50754f), (0.50754f)),
-                       new Vector3((0.508273f), (0.508273f), (0.508273f)),
-                       (0.4f) * glossPowerFactor, 1f, "Silver");
+                NGDColor(new Vector3(0.19225f, 0.19225f, 0.19225f),
+                       new Vector3(0.50754f, 0.50754f, 0.50754f),
+                       new Vector3(0.508273f, 0.508273f, 0.508273f),
+                       0.4f * glossPowerFactor, 1f, "Silver");
             }
         }
         public static NGDColor BlackPlastic

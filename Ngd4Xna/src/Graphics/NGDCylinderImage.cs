@@ -103,10 +103,9 @@ namespace Ngd4Xna.Graphics
             float x = 0f;
             float y = 0f;
 
-            // Both steps divide by Sides, so Sides must be at least 1; with 10 sides each step is
-            // 36 degrees of angle and 0.1 of texture width.
+            // The step divides by Sides, so Sides must be at least 1; with 10 sides each step is
+            // 36 degrees of angle.
             float angleStep = MathHelper.TwoPi / Sides;
-            float ustep = 1f / Sides;
             float angle = 0f;
 
             // Each cap holds Sides rim vertices followed by one centre vertex at index Sides, so
@@ -154,7 +153,6 @@ namespace Ngd4Xna.Graphics
 
             // Body
             angle = 0;
-            x = 0;
 
             List<VertexPositionNormalTexture> vertsList = new List<VertexPositionNormalTexture>();
 
@@ -175,7 +173,6 @@ namespace Ngd4Xna.Graphics
                 vertsList.Add(new VertexPositionNormalTexture(new Vector3(halfLength, heightY, heightZ), n, new Vector2(0, 1)));
 
                 angle += angleStep;
-                x += ustep;
             }
 
             sideVertices = vertsList.ToArray();
