@@ -1017,7 +1017,7 @@ namespace Ngd4Xna
         /// engine wrote, and each returned mesh is a separate handle to destroy.
         /// </summary>
         [DllImport("Newton.dll")]
-        public static extern unsafe int NewtonMeshPlaneClip(IntPtr mesh, ref Plane plane, ref Microsoft.Xna.Framework.Matrix textureProjectionMatrix, IntPtr* meshOut, int maxMeshCount, int capMaterial);
+        public static extern unsafe int NewtonMeshPlaneClip(IntPtr mesh, ref Plane plane, ref Matrix textureProjectionMatrix, IntPtr* meshOut, int maxMeshCount, int capMaterial);
 
         /// <summary>
         /// Faces are added only between BeginFace and EndFace. The vertex and material queries

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Xna.Framework;
 
 namespace Ngd4Xna.CustomJoints
 {
@@ -14,8 +15,8 @@ namespace Ngd4Xna.CustomJoints
         /// </summary>
         public const int MULTI_BODY_VEHICLE_MAX_TIRES = 16;
 
-        Microsoft.Xna.Framework.Vector3 mFrontDir;
-        Microsoft.Xna.Framework.Vector3 mUpDir;
+        Vector3 mFrontDir;
+        Vector3 mUpDir;
         NGDMultiBodyTireWrapper[] mTires = new NGDMultiBodyTireWrapper[MULTI_BODY_VEHICLE_MAX_TIRES];
         NGDBody mCarBody;
 
@@ -25,7 +26,7 @@ namespace Ngd4Xna.CustomJoints
         /// <param name="frontDir">The front direction of the vehicle as defined in the local space of the chassis</param>
         /// <param name="upDir">The up direction of the vehicle as defined in the local space of the chassis</param>
         /// <param name="carBody">The vehicles chassis</param>
-        public NGDMultiBodyVehicleWrapper(Microsoft.Xna.Framework.Vector3 frontDir, Microsoft.Xna.Framework.Vector3 upDir, NGDBody carBody)
+        public NGDMultiBodyVehicleWrapper(Vector3 frontDir, Vector3 upDir, NGDBody carBody)
             : base(carBody.World, JointLibraryAPI.CreateCustomMultiBodyVehicle(ref frontDir, ref upDir, carBody.Handle), carBody, null)
         {
             mFrontDir = frontDir;
@@ -49,7 +50,7 @@ namespace Ngd4Xna.CustomJoints
         /// <param name="springConst">The springConst which controls how fast the tire oscilates(Hook's Law F = -kx)</param>
         /// <param name="springDamper">Which defines the exponential decay of the oscilation</param>
         /// <returns>A wrapper containing the tire properties</returns>
-        public INGDMultiBodyTire AddTire(Object userData, ref Microsoft.Xna.Framework.Vector3 localPosition, float mass, float radius, float width, float suspensionLength, float springConst, float springDamper)
+        public INGDMultiBodyTire AddTire(Object userData, ref Vector3 localPosition, float mass, float radius, float width, float suspensionLength, float springConst, float springDamper)
         {
             // The returned native index is the tire's slot in mTires and also the index later used
             // by the differential calls.
@@ -115,7 +116,7 @@ namespace Ngd4Xna.CustomJoints
         /// <summary>
         /// The front direction of the vehicle as defined in the local space of the chassis
         /// </summary>
-        public Microsoft.Xna.Framework.Vector3 FrontDir
+        public Vector3 FrontDir
         {
             get { return mFrontDir; }
         }
@@ -123,7 +124,7 @@ namespace Ngd4Xna.CustomJoints
         /// <summary>
         /// The up direction of the vehicle as defined in the local space of the chassis
         /// </summary>
-        public Microsoft.Xna.Framework.Vector3 UpDir
+        public Vector3 UpDir
         {
             get { return mUpDir; }
         }
