@@ -23,7 +23,7 @@ namespace Ngd4Xna
 		/// </summary>
 		public Vector3 minLinearDof = new Vector3();
 		/// <summary>
-		/// maximum dof alogn the x,y, and z components
+		/// maximum dof along the x,y, and z components
 		/// </summary>
 		public Vector3 maxLinearDof = new Vector3();
 		/// <summary>
@@ -43,15 +43,15 @@ namespace Ngd4Xna
 		/// </summary>
 		public NGDBody attachBody_1 = null;
 		/// <summary>
-		/// collision state betwenn body one and two
+		/// collision state between body one and two
 		/// </summary>
 		public int bodiesCollisionOn = 0;
 		/// <summary>
-		/// an string used to identity custom Joint 
+		/// a string used to identify the custom joint
 		/// </summary>
 		public string discriptionType = null;
 		/// <summary>
-		/// array of extra parameter needed for custom join 
+		/// array of extra parameters needed for the custom joint
 		/// </summary>
 		public float[] extraParameters = new float[16];
 	}
@@ -163,7 +163,7 @@ namespace Ngd4Xna
 		}
 
 		/// <summary>
-		/// Retrieve the acceleration of a limted joint.
+		/// Retrieve the angular velocity of the joint.
 		/// </summary>
 		/// <returns>
 		/// The current joint's acceleration.

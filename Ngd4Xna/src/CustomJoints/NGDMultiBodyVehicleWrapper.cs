@@ -4,8 +4,8 @@ using Microsoft.Xna.Framework;
 namespace Ngd4Xna.CustomJoints
 {
     /// <summary>
-    /// A vehicle constraint joint which alows up to 16 tires, differentials and other 
-    /// vehicle specifc functions.
+    /// A vehicle constraint joint which allows up to 16 tires, differentials and other 
+    /// vehicle specific functions.
     /// </summary>
     public class NGDMultiBodyVehicleWrapper : NGDJointBase
     {
@@ -47,8 +47,8 @@ namespace Ngd4Xna.CustomJoints
         /// <param name="radius">The radius of the tire</param>
         /// <param name="width">The width of the tire</param>
         /// <param name="suspensionLength">The length of the suspension</param>
-        /// <param name="springConst">The springConst which controls how fast the tire oscilates(Hook's Law F = -kx)</param>
-        /// <param name="springDamper">Which defines the exponential decay of the oscilation</param>
+        /// <param name="springConst">The springConst which controls how fast the tire oscillates (Hooke's Law F = -kx)</param>
+        /// <param name="springDamper">Which defines the exponential decay of the oscillation</param>
         /// <returns>A wrapper containing the tire properties</returns>
         public INGDMultiBodyTire AddTire(Object userData, ref Vector3 localPosition, float mass, float radius, float width, float suspensionLength, float springConst, float springDamper)
         {
@@ -70,11 +70,11 @@ namespace Ngd4Xna.CustomJoints
         }
 
         /// <summary>
-        /// Adds a slip differencial which joins the two tires
+        /// Adds a slip differential which joins the two tires
         /// </summary>
         /// <param name="leftTire">A wrapper containing the left tire properties</param>
         /// <param name="rightTire">A wrapper containing the right tire properties</param>
-        /// <param name="maxFriction">The maximum alowable friction betweent the tires</param>
+        /// <param name="maxFriction">The maximum allowable friction between the tires</param>
         /// <returns>True if the differential was created</returns>
         public bool AddSlipDifferencial(INGDMultiBodyTire leftTire, INGDMultiBodyTire rightTire, float maxFriction)
         {
